@@ -1,0 +1,7 @@
+namespace Mosaik.API
+{
+    public static partial class Desktop
+    {
+
+    }
+}

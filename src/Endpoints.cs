@@ -1,6 +1,6 @@
 using H5;
 using H5.Core;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Tesserae;
 using Mosaik.Helpers;
 using Mosaik.Schema;
@@ -17,12 +17,12 @@ namespace Mosaik.API
 
         public static async Task<T> CallWithStatusAsync<T>(string name, Object body = null, bool literalResponse = false, CancellationToken cancellationToken = default(CancellationToken)) where T : class
         {
-            var status = UI.TextBlock("Running query...".t()).BreakSpaces();
+            var status = Tesserae.UI.TextBlock("Running query...".t()).BreakSpaces();
 
-            var toast = UI.Toast()
+            var toast = Tesserae.UI.Toast()
                           .Duration(TimeSpan.FromHours(24));
             _statusId++;
-            var sw = Stopwatch.StartNew();
+            var sw = System.Diagnostics.Stopwatch.StartNew();
             var timeout   = 0.0;
             string lastMessage = "";
             void UpdateTimeout()

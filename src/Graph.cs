@@ -96,7 +96,7 @@ namespace Mosaik.API
             }
             catch ( Exception E )
             {
-                System.Console.Log(E);
+                System.Console.WriteLine(E);
             }
         }
 

@@ -41,7 +41,7 @@ namespace Mosaik.API
         /// <summary>
         /// The no-photo image is the fallback when the logo cannot load.
         /// </summary>
-        public static Image GetCompanyLogo(string domain) => UI.Image(GetCompanyLogoUrl(domain), REQ.New("users", "user", "no-photo").GetURL()).Contain();
+        public static Image GetCompanyLogo(string domain) => Tesserae.UI.Image(GetCompanyLogoUrl(domain), REQ.New("users", "user", "no-photo").GetURL()).Contain();
 
         public static string GetCompanyLogoUrl(string domain) => "https://metadata.example/api/companies/logo?domain=" + domain;
 

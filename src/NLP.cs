@@ -74,9 +74,8 @@ namespace Mosaik.API
         }
 
         /// <summary>
-        /// Compare against the names as the server stores them: GetPipelines strips "MosaikGraph-",
-        /// so feeding its output here means a full name like "MosaikGraph-DataParsing" is never
-        /// found taken. For example, German data parsing yields "MosaikGraph-DataParsing-DE", then
+        /// Names are compared without the "MosaikGraph-" prefix, which GetPipelines strips, so its
+        /// output counts as taken. For example, German data parsing yields "MosaikGraph-DataParsing-DE", then
         /// "MosaikGraph-DataParsing-DE-2", "-3" and so on.
         /// </summary>
         public static string GetSuggestedNameForNewPipeline(IEnumerable<PipelineInfo> pipelines, Language language, bool isForSearch)
@@ -97,7 +96,7 @@ namespace Mosaik.API
                 // Names are compared with ordinal, case-sensitive equality, so a pipeline
                 // differing only in case does not block a candidate.
                 var name = newName + (newCountValue == 1 ? "" : "-" + newCountValue);
-                if (!pipelines.Any(p => p.Name == name)) return name;
+                if (!pipelines.Any(p => ShortenName(p.Name) == ShortenName(name))) return name;
                 newCountValue++;
             }
         }

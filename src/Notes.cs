@@ -1,4 +1,4 @@
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using System.Threading.Tasks;

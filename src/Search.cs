@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Newtonsoft.Json;
 using Tesserae;
 using UID;
@@ -132,10 +132,10 @@ namespace Mosaik.API
                 .Skip( skip ).Limit( limit )
                 .WithCancellationToken( cancellationToken )
                 .WithObjectLiteralResponse()
-                .PostAsync<object>();
+                .PostAsync<dynamic>();
             // The reply is read as an untyped object literal, so ResultUIDs is fetched by key and
-            // cast without checking.
-            return (ReadOnlyArray<UID128>) result["ResultUIDs"];
+            // converted without checking.
+            return ((object)result["ResultUIDs"]).As<ReadOnlyArray<UID128>>();
         }
 
         public static Task ForgetSearchQuery( UID128 uid )

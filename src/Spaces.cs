@@ -1,3 +1,4 @@
+using H5;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using System;
@@ -229,7 +230,7 @@ namespace Mosaik.API
         {
             // Delegates to the general search with the extra path segments "spaces" and the space
             // UID.
-            return Search.SearchAsync(request, skip, limit, cancellationToken, "spaces", spaceUID);
+            return Search.SearchAsync(request, skip, limit, cancellationToken, Search.SpacesSearchEndpoint(spaceUID));
         }
 
         /// <summary>
@@ -257,7 +258,7 @@ namespace Mosaik.API
 
             // Reads the ResultUIDs field of the raw response; a rename on the server breaks this
             // only at run time.
-            return result.ResultUIDs.As<ReadOnlyArray<UID128>>();
+            return ((object)result.ResultUIDs).As<ReadOnlyArray<UID128>>();
         }
     }
 }

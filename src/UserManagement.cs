@@ -1,5 +1,5 @@
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Helpers;
 using Mosaik.Schema;
 using System;

@@ -1,6 +1,6 @@
 using Tesserae;
 using H5;
-using H5.Core.dom;
+using static H5.Core.dom;
 using Mosaik.Schema;
 using System;
 using System.Collections.Generic;

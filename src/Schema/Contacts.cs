@@ -1,0 +1,11 @@
+// Mosaik.Schema: contacts and organizations.
+namespace Mosaik.Schema
+{
+    public class ContactData
+    {
+    }
+
+    public class OrganizationData
+    {
+    }
+}

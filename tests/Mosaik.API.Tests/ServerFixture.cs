@@ -1,0 +1,44 @@
+using Mosaik.Backend;
+using static H5.Core.dom;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Mosaik.API.Tests
+{
+    /// <summary>
+    /// Starts the back-end stand-in once on a free loopback port and points the page's address at it.
+    /// Each test gives its replies with Use and reads what the stand-in received since then.
+    /// </summary>
+    public sealed class ServerFixture : IAsyncLifetime
+    {
+        private int _seen;
+
+        public StubServerHandle Server { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            Server = await StubServer.StartAsync(new Dictionary<string, object>());
+            window.location.href = Server.BaseUrl;
+        }
+
+        public Task DisposeAsync() => Server.StopAsync();
+
+        /// <summary>
+        /// Sets the replies for one test, points the page back at the stand-in and forgets the requests seen so far.
+        /// </summary>
+        public void Use(IDictionary<string, object> replies = null)
+        {
+            Server.SetReplies(replies ?? new Dictionary<string, object>());
+            window.location.href = Server.BaseUrl;
+            _seen = Server.Received.Count;
+        }
+
+        /// <summary>
+        /// What the stand-in received since the last Use.
+        /// </summary>
+        public IReadOnlyList<Received> Received => Server.Received.Skip(_seen).ToList();
+    }
+
+    [CollectionDefinition("server")]
+    public sealed class ServerCollection : ICollectionFixture<ServerFixture> { }
+}

@@ -734,15 +734,14 @@ namespace Mosaik.API
                         }
                         catch
                         {
-                            // UIDs the server leaves out of allTypes stay in pending, and their
-                            // callbacks are never called. A Task from GetNodeTypeAsync for such a
-                            // UID never completes.
                             if (pending.Remove(kv.Key, out var callbackInfoFailure))
                             {
                                 callbackInfoFailure.OnFailure?.Invoke();
                             }
                         }
                     }
+                    // UIDs the server leaves out of allTypes are still pending: they fail too.
+                    foreach (var missing in pending.Values) missing.OnFailure?.Invoke();
                 }).FireAndForget();
             }
 

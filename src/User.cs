@@ -142,9 +142,7 @@ namespace Mosaik.API
 
         public static Task SetUserPhoto(UID128 uid, H5.Core.dom.Blob blob)
         {
-            // Uses the current user's UID in the path, so the uid argument does not choose whose
-            // photo is set.
-            return New("users", "user", CurrentUser.UID, "photo")
+            return New("users", "user", uid, "photo")
                 .WithBlob(blob: blob, field: "file")
                 .PutAsync();
         }

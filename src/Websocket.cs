@@ -132,14 +132,14 @@ namespace Mosaik.API
                 // Connection opened
                 if (reconnectAfter > 0)
                 {
-                    _es5WebSocket.addEventListener("close", e =>
+                    _es5WebSocket.onclose = e =>
                     {
                         _authenticated = false;
                         // The delay is reconnectAfter times a random factor from 0 to 15, so
                         // reconnectAfter 1000 waits anywhere from 0 to 15 seconds; Connect calls
                         // itself again through this path.
                         window.setTimeout(a => Connect(serverUrl, reconnectAfter), reconnectAfter * Script.Write<int>("Math.random() * 15"));
-                    });
+                    };
                 }
                 // The bearer token is the first message sent; the server answers
                 // "Token-Authorized" once it accepts it.

@@ -251,7 +251,7 @@ namespace Mosaik.Helpers
 
         private async Task<(Blob, string)> SendForBlobAsync(HttpMethod method)
         {
-            return await SendAsync(method, async response =>
+            return await SendAsync(method, async (response, token) =>
             {
                 var bytes = await response.Content.ReadAsByteArrayAsync();
                 var type = response.Content.Headers.ContentType?.ToString() ?? "";
@@ -263,14 +263,15 @@ namespace Mosaik.Helpers
 
         private Task<string> SendForTextAsync(HttpMethod method)
         {
-            return SendAsync(method, async response =>
+            return SendAsync(method, async (response, token) =>
             {
                 if (_onStatus is null) return await response.Content.ReadAsStringAsync();
 
                 using var reader = new StreamReader(await response.Content.ReadAsStreamAsync());
                 string line, last = null;
-                while ((line = await reader.ReadLineAsync()) != null)
+                while ((line = await reader.ReadLineAsync(token)) != null)
                 {
+                    token.ThrowIfCancellationRequested();
                     if (last != null) _onStatus(last);
                     last = line;
                 }
@@ -278,7 +279,7 @@ namespace Mosaik.Helpers
             });
         }
 
-        private async Task<T> SendAsync<T>(HttpMethod method, Func<HttpResponseMessage, Task<T>> read)
+        private async Task<T> SendAsync<T>(HttpMethod method, Func<HttpResponseMessage, CancellationToken, Task<T>> read)
         {
             using var request = new HttpRequestMessage(method, GetURL()) { Content = _body?.Invoke() };
 
@@ -314,7 +315,7 @@ namespace Mosaik.Helpers
                     throw new HttpRequestException($"{method} {_url} failed with {(int)response.StatusCode} {response.ReasonPhrase}", null, response.StatusCode);
                 }
 
-                return await read(response);
+                return await read(response, cancellation.Token);
             }
             finally
             {

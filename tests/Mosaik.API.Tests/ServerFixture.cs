@@ -37,6 +37,18 @@ namespace Mosaik.API.Tests
         /// What the stand-in received since the last Use.
         /// </summary>
         public IReadOnlyList<Received> Received => Server.Received.Skip(_seen).ToList();
+
+        /// <summary>
+        /// Waits up to five seconds for a condition that timers or background work make true.
+        /// </summary>
+        public static async Task Eventually(Func<bool> condition)
+        {
+            for (var waited = 0; !condition(); waited += 20)
+            {
+                Assert.True(waited < 5000, "condition not met in time");
+                await Task.Delay(20);
+            }
+        }
     }
 
     [CollectionDefinition("server")]

@@ -76,8 +76,6 @@ namespace H5.Core
 
             public string pathname => Current.AbsolutePath;
 
-            public string search => Current.Query;
-
             public string hash => Current.Fragment;
 
             private Uri Current

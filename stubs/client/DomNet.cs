@@ -211,10 +211,6 @@ namespace H5.Core
                 }
             }
 
-            public string href => _uri.AbsoluteUri;
-
-            public string origin => _uri.GetLeftPart(UriPartial.Authority);
-
             public string host => _uri.Authority;
         }
 
@@ -227,8 +223,6 @@ namespace H5.Core
             }
 
             public byte[] Content { get; }
-
-            public long size => Content.LongLength;
 
             public string type { get; }
         }

@@ -82,8 +82,6 @@ namespace H5.Core
                 using var reader = new JsonTextReader(new StringReader(text)) { DateParseHandling = DateParseHandling.None };
                 return JToken.ReadFrom(reader);
             }
-
-            public static string stringify(object o) => JsonConvert.SerializeObject(o, H5.Newtonsoft.Json.JsonSettings.Settings);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using Mosaik.Backend;
 using Mosaik.Schema;
 using static H5.Core.dom;
 
@@ -14,13 +13,6 @@ namespace Mosaik.API.Tests
         {
             _fixture = fixture;
             _fixture.Use();
-        }
-
-        private Received At(int i, string request)
-        {
-            var r = _fixture.Received[i];
-            Assert.Equal(request, r.Method + " " + r.PathAndQuery.Substring(5));
-            return r;
         }
 
         [Fact]
@@ -43,8 +35,8 @@ namespace Mosaik.API.Tests
                 Directory.SetCurrentDirectory(current);
             }
 
-            Assert.Contains($"\"UserUIDs\":[\"{user}\"],\"TargetUIDs\":[]", At(0, "POST audit/list?skip=100&limit=50").Body);
-            Assert.Contains("\"Types\":[3]", At(1, "POST audit/download?baseURL=" + Uri.EscapeDataString(baseUrl)).Body);
+            Assert.Contains($"\"UserUIDs\":[\"{user}\"],\"TargetUIDs\":[]", _fixture.At(0, "POST audit/list?skip=100&limit=50").Body);
+            Assert.Contains("\"Types\":[3]", _fixture.At(1, "POST audit/download?baseURL=" + Uri.EscapeDataString(baseUrl)).Body);
             var file = Assert.Single(Directory.GetFiles(folder));
             Assert.EndsWith(" Audit Log.xlsx", file);
             Assert.Equal("xlsx", File.ReadAllText(file));
@@ -60,9 +52,9 @@ namespace Mosaik.API.Tests
             Assert.NotNull(await License.CheckLicense(new LicenseData()));
             await License.ResetLicense();
 
-            Assert.Equal("{}", At(0, "POST graph/license").Body);
-            At(1, "POST graph/license/check");
-            At(2, "DELETE graph/license");
+            Assert.Equal("{}", _fixture.At(0, "POST graph/license").Body);
+            _fixture.At(1, "POST graph/license/check");
+            _fixture.At(2, "DELETE graph/license");
         }
 
         [Fact]
@@ -73,7 +65,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(new[] { "a", "b" }, await Maintenance.EventCounterKeys());
             Assert.Equal(new[] { new[] { 1, 2.5 }, new[] { 3.0, 4 } }, await Maintenance.EventCounter("ev", 5, 10));
 
-            At(1, "GET graph/events/counter?time=5&key=ev&limitLogs=10");
+            _fixture.At(1, "GET graph/events/counter?time=5&key=ev&limitLogs=10");
         }
 
         [Fact]
@@ -92,8 +84,8 @@ namespace Mosaik.API.Tests
                 CurrentUser.BearerToken = token;
             }
 
-            Assert.Equal("Bearer secret", At(0, "GET oobe/completed").Authorization);
-            var r = At(1, "POST oobe/create-sign-up-invite?firstName=A&lastName=B&email=a%40b.c&appUrl=" + Uri.EscapeDataString(window.location.href));
+            Assert.Equal("Bearer secret", _fixture.At(0, "GET oobe/completed").Authorization);
+            var r = _fixture.At(1, "POST oobe/create-sign-up-invite?firstName=A&lastName=B&email=a%40b.c&appUrl=" + Uri.EscapeDataString(window.location.href));
             Assert.Equal("", r.Authorization);
         }
 
@@ -106,9 +98,9 @@ namespace Mosaik.API.Tests
             await AISearch.SetAISearchPreferences(new AISearchPreferences());
             Assert.NotNull(await AISearch.GetAIIndexingStatus());
 
-            At(0, "GET aisearch/preferences");
-            Assert.Equal("{}", At(1, "POST aisearch/preferences").Body);
-            At(2, "GET aisearch/get-ai-status");
+            _fixture.At(0, "GET aisearch/preferences");
+            Assert.Equal("{}", _fixture.At(1, "POST aisearch/preferences").Body);
+            _fixture.At(2, "GET aisearch/get-ai-status");
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Text;
-using Mosaik.Backend;
 using static H5.Core.dom;
 
 namespace Mosaik.API.Tests
@@ -13,13 +12,6 @@ namespace Mosaik.API.Tests
         {
             _fixture = fixture;
             _fixture.Use();
-        }
-
-        private Received At(int i, string request)
-        {
-            var r = _fixture.Received[i];
-            Assert.Equal(request, r.Method + " " + r.PathAndQuery.Substring(5));
-            return r;
         }
 
         [Fact]
@@ -39,10 +31,10 @@ namespace Mosaik.API.Tests
                 CurrentUser.BearerToken = token;
             }
 
-            var login = At(0, "POST login/create");
+            var login = _fixture.At(0, "POST login/create");
             Assert.Equal(("", "{\"Username\":\"u\",\"Password\":\"p\"}"), (login.Authorization, login.Body));
-            Assert.Equal("invite-1", At(1, "POST login/check-invitation").Authorization);
-            Assert.Equal("", At(2, "POST login/password/reset?userNameOrEmail=u%40x.y&appUrl=" + Uri.EscapeDataString(window.location.href)).Authorization);
+            Assert.Equal("invite-1", _fixture.At(1, "POST login/check-invitation").Authorization);
+            Assert.Equal("", _fixture.At(2, "POST login/password/reset?userNameOrEmail=u%40x.y&appUrl=" + Uri.EscapeDataString(window.location.href)).Authorization);
         }
 
         [Fact]
@@ -57,7 +49,7 @@ namespace Mosaik.API.Tests
 
                 await start();
 
-                At(0, $"GET {route}/get-login-url?comingFromPath=%2Fapp%23%2Fhere");
+                _fixture.At(0, $"GET {route}/get-login-url?comingFromPath=%2Fapp%23%2Fhere");
                 Assert.Equal(target, window.location.href);
             }
         }
@@ -73,9 +65,9 @@ namespace Mosaik.API.Tests
             await GoogleLogin.Configure("id", "secret", "x.y");
             await Auth0Login.Configure("d", "s", "id", "secret");
 
-            At(1, "GET oktasso/config");
-            At(2, "POST googlesso/config?clientID=id&clientSecret=secret&restrictToEmailDomain=x.y");
-            At(3, "POST auth0sso/config?domain=d&authorizationServerName=s&clientID=id&clientSecret=secret");
+            _fixture.At(1, "GET oktasso/config");
+            _fixture.At(2, "POST googlesso/config?clientID=id&clientSecret=secret&restrictToEmailDomain=x.y");
+            _fixture.At(3, "POST auth0sso/config?domain=d&authorizationServerName=s&clientID=id&clientSecret=secret");
         }
 
         [Fact]
@@ -90,7 +82,7 @@ namespace Mosaik.API.Tests
             Assert.Equal((false, null, null), await SAML.IsEnabled());
             await SAML.UploadCertificate(new Blob(new byte[5], "application/x-x509-ca-cert"));
 
-            Assert.Equal("file(5 bytes)", At(1, "PUT saml/certificate").Body);
+            Assert.Equal("file(5 bytes)", _fixture.At(1, "PUT saml/certificate").Body);
         }
 
         [Fact]
@@ -103,9 +95,9 @@ namespace Mosaik.API.Tests
             Assert.Null(await OAuth.GetAuthUrl(task, "cb"));
             await OAuth.StartGmail();
 
-            At(0, "GET curiosityoauth/url?taskType=mail");
-            At(1, $"POST oauth/authurl/{task}?callbackURL=cb");
-            At(2, "POST gmailauth/authorize-new");
+            _fixture.At(0, "GET curiosityoauth/url?taskType=mail");
+            _fixture.At(1, $"POST oauth/authurl/{task}?callbackURL=cb");
+            _fixture.At(2, "POST gmailauth/authorize-new");
         }
     }
 }

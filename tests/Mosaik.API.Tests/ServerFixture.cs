@@ -39,6 +39,16 @@ namespace Mosaik.API.Tests
         public IReadOnlyList<Received> Received => Server.Received.Skip(_seen).ToList();
 
         /// <summary>
+        /// Asserts that request i since the last Use was this method and path after /api/ (with its query), and returns it.
+        /// </summary>
+        public Received At(int i, string request)
+        {
+            var received = Received[i];
+            Assert.Equal(request, received.Method + " " + received.PathAndQuery.Substring(5));
+            return received;
+        }
+
+        /// <summary>
         /// Waits up to five seconds for a condition that timers or background work make true.
         /// </summary>
         public static async Task Eventually(Func<bool> condition)

@@ -1,4 +1,3 @@
-using Mosaik.Backend;
 using Mosaik.Schema;
 using static H5.Core.dom;
 
@@ -15,13 +14,6 @@ namespace Mosaik.API.Tests
             _fixture.Use();
         }
 
-        private Received At(int i, string request)
-        {
-            var r = _fixture.Received[i];
-            Assert.Equal(request, r.Method + " " + r.PathAndQuery.Substring(5));
-            return r;
-        }
-
         [Fact]
         public async Task Current_user_language_password_and_photo()
         {
@@ -33,9 +25,9 @@ namespace Mosaik.API.Tests
             Assert.Equal("photo-data", await User.GetUserPhoto(user));
             await User.SetUserPhoto(user, new Blob(new byte[] { 1, 2, 3 }, "image/png"));
 
-            At(0, "POST users/language?language=de");
-            Assert.Equal("{\"NewPassword\":\"pw\"}", At(1, $"PUT users/user/{user}/set/password").Body);
-            Assert.Equal("file(3 bytes)", At(3, $"PUT users/user/{user}/photo").Body);
+            _fixture.At(0, "POST users/language?language=de");
+            Assert.Equal("{\"NewPassword\":\"pw\"}", _fixture.At(1, $"PUT users/user/{user}/set/password").Body);
+            Assert.Equal("file(3 bytes)", _fixture.At(3, $"PUT users/user/{user}/photo").Body);
         }
 
         [Fact]
@@ -58,8 +50,8 @@ namespace Mosaik.API.Tests
             Assert.Equal(added, await UserManagement.AddGroupAsync("Team", "d", true));
             await UserManagement.AddTwoFactorAuthentication(user, "phone");
 
-            Assert.Equal("{\"Name\":\"Team\",\"Description\":\"d\",\"Hidden\":true}", At(4, "PUT groups/group").Body);
-            At(5, $"PUT login/ota/add?userUID={user}&name=phone");
+            Assert.Equal("{\"Name\":\"Team\",\"Description\":\"d\",\"Hidden\":true}", _fixture.At(4, "PUT groups/group").Body);
+            _fixture.At(5, $"PUT login/ota/add?userUID={user}&name=phone");
         }
 
         [Fact]
@@ -73,9 +65,9 @@ namespace Mosaik.API.Tests
             Assert.Single(await Tokens.List());
             await Tokens.Revoke(token);
 
-            At(0, "GET cce/token/endpoint?purpose=ci");
-            At(1, $"GET groups/group/{group}/token?purpose=upload");
-            At(3, $"DELETE token/{token}");
+            _fixture.At(0, "GET cce/token/endpoint?purpose=ci");
+            _fixture.At(1, $"GET groups/group/{group}/token?purpose=upload");
+            _fixture.At(3, $"DELETE token/{token}");
         }
 
         [Fact]
@@ -101,10 +93,10 @@ namespace Mosaik.API.Tests
             await Notifications.MarkMultipleAsRead(new[] { n1, n2 });
             Assert.NotNull(await Notifications.ListNotifications());
 
-            var body = At(0, $"POST notifications/group/{group}/new").Body;
+            var body = _fixture.At(0, $"POST notifications/group/{group}/new").Body;
             Assert.Contains("\"Title\":\"Hi\"", body);
             Assert.Contains("\"UsersToRestrictTo\":null", body);
-            Assert.Equal($"[\"{n1}\",\"{n2}\"]", At(1, "PUT notifications/markmultipleasread").Body);
+            Assert.Equal($"[\"{n1}\",\"{n2}\"]", _fixture.At(1, "PUT notifications/markmultipleasread").Body);
         }
 
         [Fact]
@@ -117,8 +109,8 @@ namespace Mosaik.API.Tests
             await Share.GrantAdmin(node, user);
             Assert.Equal("left \"Space\"", await Share.RemoveOwnAccess(node));
 
-            Assert.Equal($"[\"{user}\"]", At(0, $"POST share/{node}/add-access").Body);
-            At(1, $"POST share/{node}/grant-admin/{user}");
+            Assert.Equal($"[\"{user}\"]", _fixture.At(0, $"POST share/{node}/add-access").Body);
+            _fixture.At(1, $"POST share/{node}/grant-admin/{user}");
         }
     }
 }

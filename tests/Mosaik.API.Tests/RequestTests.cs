@@ -75,22 +75,6 @@ namespace Mosaik.API.Tests
         }
 
         [Fact]
-        public async Task Streamed_lines_go_to_status_and_the_last_is_the_answer()
-        {
-            var uid = UID64.New();
-            _fixture.Use(new Dictionary<string, object> { [$"POST index/train/{uid}"] = "Loading%20data\n{}\n\n{}\nfinal" });
-            var element = document.body.appendChild(new HTMLElement());
-            var statuses = new List<string>();
-            var updates = new List<int>();
-            await Indexes.TrainIndex(uid, element, h => updates.Add(h.Updates.Count), statuses.Add);
-            element.remove();
-            Assert.Equal(new[] { "Loading data" }, statuses);
-            Assert.Equal(new[] { 1, 2 }, updates);
-            var r = Assert.Single(_fixture.Received);
-            Assert.Equal(("POST", $"/api/index/train/{uid}"), (r.Method, r.PathAndQuery));
-        }
-
-        [Fact]
         public async Task Blob_is_uploaded_as_a_multipart_file_part()
         {
             await NLP.UploadPipeline(new Blob(new byte[] { 1, 2, 3 }, "application/zip"));

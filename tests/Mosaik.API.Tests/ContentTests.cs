@@ -17,8 +17,6 @@ namespace Mosaik.API.Tests
 
         private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
 
-        private string[] Sent() => _fixture.Received.Select(r => $"{r.Method} {r.PathAndQuery}").ToArray();
-
         [Fact]
         public async Task Chat_prompts_messages_and_message_context()
         {
@@ -30,7 +28,7 @@ namespace Mosaik.API.Tests
             Assert.NotNull(await ChatMessages.GetMessageContext(msg, 2));
 
             Assert.Equal(new[] { "POST /api/chatai/new-node-chat-with-prompt?chatName=N", $"POST /api/chatai/post-message?chatUID={chat}&simple=True",
-                $"GET /api/chatmessages/message-context/{msg}?numPrevious=2&numNext=5" }, Sent());
+                $"GET /api/chatmessages/message-context/{msg}?numPrevious=2&numNext=5" }, _fixture.Sent);
             Assert.Equal($"{{\"Prompt\":\"sum up\",\"UIDs\":[\"{node}\"]}}", _fixture.Received[0].Body);
             Assert.Equal("hi", _fixture.Received[1].Body);
         }
@@ -44,7 +42,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(comment, await Comments.CreateCommentFor(node, "nice", (CommentType)1));
             await Comments.DeleteComment(node, "c1");
 
-            Assert.Equal(new[] { "POST /api/comments/new", $"DELETE /api/comments/{node}/c1?limit=0" }, Sent());
+            Assert.Equal(new[] { "POST /api/comments/new", $"DELETE /api/comments/{node}/c1?limit=0" }, _fixture.Sent);
             Assert.Equal($"{{\"For\":\"{node}\",\"TextContent\":\"nice\",\"CommentType\":1}}", _fixture.Received[0].Body);
         }
 
@@ -89,7 +87,7 @@ namespace Mosaik.API.Tests
 
                 CurrentUser.IsAdmin = true;
                 Assert.True((await Comments.GetComment(node)).CanEdit);
-                Assert.Equal($"GET /api/comments/{node}?skip=10&limit=50", Sent()[0]);
+                Assert.Equal($"GET /api/comments/{node}?skip=10&limit=50", _fixture.Sent[0]);
             }
             finally
             {
@@ -107,7 +105,7 @@ namespace Mosaik.API.Tests
             await Notes.UpdateAsync(note, "T", "<p/>", "icon");
             await Notes.DeleteAsync(note);
 
-            Assert.Equal(new[] { "PUT /api/notes/new?relatedUID=", "POST /api/notes/update", $"DELETE /api/notes/delete?uid={note}" }, Sent());
+            Assert.Equal(new[] { "PUT /api/notes/new?relatedUID=", "POST /api/notes/update", $"DELETE /api/notes/delete?uid={note}" }, _fixture.Sent);
             Assert.Equal($"{{\"UID\":\"{note}\",\"Title\":\"T\",\"HTML\":\"<p/>\"}}", _fixture.Received[1].Body);
         }
 
@@ -123,7 +121,7 @@ namespace Mosaik.API.Tests
             await Calendar.ChangeAttendance(ev, (CalendarEventRecurrentEventEditType)1, (CalendarEventAttendanceTypes)2);
 
             Assert.Equal(new[] { $"POST /api/calendar/{cal}/events", $"GET /api/calendar/{cal}/first-day-of-week",
-                $"POST /api/calendar/event/{ev}/change-attendance?recurrentEventEditType=1&attendanceType=2" }, Sent());
+                $"POST /api/calendar/event/{ev}/change-attendance?recurrentEventEditType=1&attendanceType=2" }, _fixture.Sent);
             Assert.Equal("{\"Start\":\"2024-05-01T08:00:00+02:00\",\"End\":\"2024-05-08T08:00:00+02:00\"}", _fixture.Received[0].Body);
         }
 
@@ -152,7 +150,7 @@ namespace Mosaik.API.Tests
             Assert.EndsWith("domain=example.com", Metadata.GetCompanyLogoUrlSafe("not a url"));
             Assert.Equal(window.location.origin + "/api/users/user/no-photo", Metadata.GetCompanyLogo("acme.io").FallbackSource);
 
-            Assert.Equal(new[] { "POST /api/contacts/from-email?email=a%2Bb%40x.io", "GET /api/contacts/list-contact-sources", $"GET /api/contacts/org/{org}" }, Sent());
+            Assert.Equal(new[] { "POST /api/contacts/from-email?email=a%2Bb%40x.io", "GET /api/contacts/list-contact-sources", $"GET /api/contacts/org/{org}" }, _fixture.Sent);
         }
     }
 }

@@ -17,8 +17,6 @@ namespace Mosaik.API.Tests
 
         private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
 
-        private string[] Sent() => _fixture.Received.Select(r => $"{r.Method} {r.PathAndQuery}").ToArray();
-
         [Fact]
         public async Task Files_blobs_folders_and_extractor_status()
         {
@@ -44,7 +42,7 @@ namespace Mosaik.API.Tests
 
             Assert.Equal(new[] { $"GET /api/files/file/{file}/download/{me}?maxLength=100", $"GET /api/files/get-file-path?uid={file}",
                 $"POST /api/files/open-file?uid={file}&reveal=True&openWith=False&tryUseDesktopApp=False", $"GET /api/blob/{blob}",
-                $"GET /api/folder/path/{folder}", "POST /api/extractor/status/source?source=mail" }, Sent());
+                $"GET /api/folder/path/{folder}", "POST /api/extractor/status/source?source=mail" }, _fixture.Sent);
         }
 
         private sealed class SlowOut : StringWriter
@@ -79,7 +77,7 @@ namespace Mosaik.API.Tests
             await ServerFixture.Eventually(() => iframe.style.height == "40px");
             iframe.remove();
 
-            Assert.Equal(new[] { "POST /api/cce/run/slow/q", "POST /api/cce/run/page" }, Sent());
+            Assert.Equal(new[] { "POST /api/cce/run/slow/q", "POST /api/cce/run/page" }, _fixture.Sent);
             Assert.Equal(new[] { "{\"X\":1}", "raw" }, _fixture.Received.Select(r => r.Body));
         }
     }

@@ -11,8 +11,6 @@ namespace Mosaik.API.Tests
 
         public GraphTests(ServerFixture fixture) => _fixture = fixture;
 
-        private IEnumerable<string> Sent => _fixture.Received.Select(r => r.Method + " " + r.PathAndQuery);
-
         [Fact]
         public async Task Graph_queries_pick_the_format_and_send_the_start()
         {
@@ -50,7 +48,7 @@ namespace Mosaik.API.Tests
             Assert.True(await Nodes.IsPinned(uid));
             Assert.Equal(4, (await Nodes.GetEdgeCount(uid, other))[uid]);
             Assert.Equal(alias, await Nodes.AddAlias(uid, "Bob", Language.german_DE_de, true));
-            Assert.Equal(new[] { $"GET /api/node/{uid}", $"POST /api/node/hide?uid={uid}", "GET /api/node/hidden?skip=10&limit=10", $"GET /api/node/{uid}/pin", "POST /api/node/edge-count", $"PUT /api/node/{uid}/addalias" }, Sent);
+            Assert.Equal(new[] { $"GET /api/node/{uid}", $"POST /api/node/hide?uid={uid}", "GET /api/node/hidden?skip=10&limit=10", $"GET /api/node/{uid}/pin", "POST /api/node/edge-count", $"PUT /api/node/{uid}/addalias" }, _fixture.Sent);
             Assert.Equal($"[\"{uid}\",\"{other}\"]", _fixture.Received[4].Body);
             Assert.Equal("{\"Value\":\"Bob\",\"UID\":null,\"Language\":\"de\",\"IgnoreCase\":true}", _fixture.Received[5].Body);
         }
@@ -66,7 +64,7 @@ namespace Mosaik.API.Tests
             }
             await ServerFixture.Eventually(() => _fixture.Received.Count >= 2);
             await Task.Delay(200);
-            Assert.Equal(new[] { $"PUT /api/node/viewed-for/{uid}?d=3599", $"PUT /api/node/viewed-for/{uid}?d=6" }, Sent.OrderBy(s => s));
+            Assert.Equal(new[] { $"PUT /api/node/viewed-for/{uid}?d=3599", $"PUT /api/node/viewed-for/{uid}?d=6" }, _fixture.Sent.OrderBy(s => s));
         }
 
         [Fact]
@@ -114,7 +112,7 @@ namespace Mosaik.API.Tests
                 Assert.Equal(1.5f, (await Graph.EstimateSizesFor("Person"))["a"]);
                 await Graph.RestoreToIndex(2);
                 await Graph.Relay();
-                Assert.Equal(new[] { "GET /api/ping", "POST /api/graph/extra-css", "GET /api/graph/extra-css", "GET /api/graph/encrypted", "GET /api/graph/estimate/sizeof?nodeType=Person", "POST /api/graph/restore?backupIndex=2", "GET /api/graph/relay/status", "DELETE /api/graph/relay/status" }, Sent);
+                Assert.Equal(new[] { "GET /api/ping", "POST /api/graph/extra-css", "GET /api/graph/extra-css", "GET /api/graph/encrypted", "GET /api/graph/estimate/sizeof?nodeType=Person", "POST /api/graph/restore?backupIndex=2", "GET /api/graph/relay/status", "DELETE /api/graph/relay/status" }, _fixture.Sent);
                 var r = _fixture.Received;
                 Assert.Equal("", r[0].Authorization);
                 Assert.Equal("Bearer tok", r[1].Authorization);

@@ -11,8 +11,6 @@ namespace Mosaik.API.Tests
 
         public NLPTests(ServerFixture fixture) => _fixture = fixture;
 
-        private IEnumerable<string> Sent => _fixture.Received.Select(r => r.Method + " " + r.PathAndQuery);
-
         [Fact]
         public async Task Indexes_busy_create_settings_and_training_with_streamed_status()
         {
@@ -30,7 +28,7 @@ namespace Mosaik.API.Tests
             await Indexes.TrainIndex(index, new HTMLElement(), h => updates.Add(h.Updates.Count), statuses.Add);
             Assert.Equal(new[] { "Loading data" }, statuses);
             Assert.Equal(new[] { 1, 2 }, updates);
-            Assert.Equal(new[] { "GET /api/index/status/any", "POST /api/index/new/All", $"POST /api/index/set/Person/{index}/setting", $"POST /api/index/train/{index}" }, Sent);
+            Assert.Equal(new[] { "GET /api/index/status/any", "POST /api/index/new/All", $"POST /api/index/set/Person/{index}/setting", $"POST /api/index/train/{index}" }, _fixture.Sent);
         }
 
         [Fact]
@@ -48,7 +46,7 @@ namespace Mosaik.API.Tests
             Assert.NotNull(await NLP.TestPipeline(pipeline, "Hello world", ("Person", "Name")));
             Assert.True(await NLP.SpotterUpdateWillConflict(model, new SpotterFromGraphInfo()));
             await NLP.CreatePipeline(Language.English, "p 1", true);
-            Assert.Equal(new[] { "GET /api/nlp/languages/used-to-parse?nodeType=Person", $"POST /api/nlp/pipeline/parse?pipelineUID={pipeline}&nodeType=Person&fieldName=Name", $"POST /api/nlp/models/spotter-from-graph/check-conflict?modelUID={model}", "POST /api/nlp/pipelines/new?language=en&name=p%201&forSearch=true" }, Sent);
+            Assert.Equal(new[] { "GET /api/nlp/languages/used-to-parse?nodeType=Person", $"POST /api/nlp/pipeline/parse?pipelineUID={pipeline}&nodeType=Person&fieldName=Name", $"POST /api/nlp/models/spotter-from-graph/check-conflict?modelUID={model}", "POST /api/nlp/pipelines/new?language=en&name=p%201&forSearch=true" }, _fixture.Sent);
             Assert.Equal("Hello world", _fixture.Received[1].Body);
         }
 
@@ -57,7 +55,7 @@ namespace Mosaik.API.Tests
         {
             _fixture.Use(new Dictionary<string, object> { ["GET nlp/pipelines/list"] = new[] { new { Name = "MosaikGraph-b" }, new { Name = "C" }, new { Name = "MosaikGraph-A" } } });
             Assert.Equal(new[] { "A", "b", "C" }, (await NLP.GetPipelines()).Select(p => p.Name));
-            Assert.Equal("GET /api/nlp/pipelines/list", Sent.Single());
+            Assert.Equal("GET /api/nlp/pipelines/list", _fixture.Sent.Single());
         }
 
         [Fact]
@@ -74,7 +72,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(41, page.TotalCount);
             Assert.Equal(("car", "auto"), page.Results.Single());
             await Synonyms.SearchAutocomplete("ca");
-            Assert.Equal(new[] { "GET /api/search/synonyms/for?lang=fr&token=voiture&tolerance=0.46", "PUT /api/search/synonyms/for?lang=en&token=auto&replace=false", "GET /api/search/synonyms/list/for?lang=en&includeSynonyms=1&skip=40&limit=20", "GET /api/search/autocomplete/tokens/ca" }, Sent);
+            Assert.Equal(new[] { "GET /api/search/synonyms/for?lang=fr&token=voiture&tolerance=0.46", "PUT /api/search/synonyms/for?lang=en&token=auto&replace=false", "GET /api/search/synonyms/list/for?lang=en&includeSynonyms=1&skip=40&limit=20", "GET /api/search/autocomplete/tokens/ca" }, _fixture.Sent);
             Assert.Equal("{}", _fixture.Received[1].Body);
         }
     }

@@ -15,8 +15,6 @@ namespace Mosaik.API.Tests
 
         private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
 
-        private string[] Sent() => _fixture.Received.Select(r => $"{r.Method} {r.PathAndQuery}").ToArray();
-
         private static Setting[] Settings => new[] { new Setting(), new Setting { IsReadOnly = true } };
 
         [Fact]
@@ -31,7 +29,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(new[] { "Drive", "Mail" }, (await Scheduling.GetExternalConnectorsInfo()).Select(c => c.Name));
             Assert.Equal(task, await Scheduling.NewTask((ScheduledTaskType)3, "0 * * * *", false, "N", Settings));
 
-            Assert.Equal(new[] { "GET /api/scheduling/list", "GET /api/library/connector/info", "PUT /api/scheduling/new?type=3&cron=0%20%2A%20%2A%20%2A%20%2A&name=N&enabled=false" }, Sent());
+            Assert.Equal(new[] { "GET /api/scheduling/list", "GET /api/library/connector/info", "PUT /api/scheduling/new?type=3&cron=0%20%2A%20%2A%20%2A%20%2A&name=N&enabled=false" }, _fixture.Sent);
             Assert.Equal("[{\"IsReadOnly\":false}]", _fixture.Received[2].Body);
         }
 
@@ -47,7 +45,7 @@ namespace Mosaik.API.Tests
             await DataSources.RunImmediately(task);
 
             Assert.Equal(new[] { "PUT /api/datasources/new?type=4", "GET /api/datasources/can-connect-more?isFolderTask=False&isRssTask=True&isPstTask=False",
-                "POST /api/datasources/rss-add", $"PUT /api/datasources/run/{task}?cancelCurrentRun=False" }, Sent());
+                "POST /api/datasources/rss-add", $"PUT /api/datasources/run/{task}?cancelCurrentRun=False" }, _fixture.Sent);
             Assert.Equal("{\"Url\":\"https://feed.example/rss\",\"DisplayName\":\"Feed\",\"Icon\":null,\"SyncFrequency\":null}", _fixture.Received[2].Body);
         }
 
@@ -64,7 +62,7 @@ namespace Mosaik.API.Tests
             await DataSources.SimpleDisconnect(type);
             Use(("PUT datasources/simple", (string)task));
             Assert.Equal(task, await DataSources.SimpleConnect(type));
-            Assert.Equal(new[] { "PUT /api/datasources/simple?type=7" }, Sent());
+            Assert.Equal(new[] { "PUT /api/datasources/simple?type=7" }, _fixture.Sent);
         }
 
         [Fact]
@@ -75,7 +73,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(3.5f, (await Usage.GetQueryCounts(7))["cats"]);
             Assert.Equal(2, (await Usage.GetOpenedResultsByTypeByWeek())["w1"]["File"]);
 
-            Assert.Equal(new[] { "GET /api/usage/searches/counts-per-query?days=7", "GET /api/usage/stats/opened-results/byweek" }, Sent());
+            Assert.Equal(new[] { "GET /api/usage/searches/counts-per-query?days=7", "GET /api/usage/stats/opened-results/byweek" }, _fixture.Sent);
         }
 
         [Fact]
@@ -87,7 +85,7 @@ namespace Mosaik.API.Tests
             await UI.SetTheme((PreferredTheme)1);
             await UI.SetWorkspaceSourcesDisplaySettings(new Dictionary<string, SourceDisplaySetting> { ["Mail"] = new SourceDisplaySetting() });
 
-            Assert.Equal(new[] { "GET /api/ui/display-tips", "POST /api/ui/theme/set?theme=1", "POST /api/ui/source-display-setting/set" }, Sent());
+            Assert.Equal(new[] { "GET /api/ui/display-tips", "POST /api/ui/theme/set?theme=1", "POST /api/ui/source-display-setting/set" }, _fixture.Sent);
             Assert.Equal("{\"Mail\":{}}", _fixture.Received[2].Body);
         }
     }

@@ -12,8 +12,6 @@ namespace Mosaik.API.Tests
         // An empty query keeps the debounced search signal from reaching other tests.
         private static SearchRequest Req(bool none = false) => new SearchRequest { Query = new SearchQuery { Value = "" }, IsMarkedAsNoResults = none };
 
-        private IEnumerable<string> Sent => _fixture.Received.Select(r => r.Method + " " + r.PathAndQuery);
-
         [Fact]
         public async Task Results_uids_parse_autocomplete_and_timeline()
         {
@@ -33,7 +31,7 @@ namespace Mosaik.API.Tests
             Assert.Equal("parsed", (await Search.ParseAsync(Req())).Value);
             Assert.Equal(2, (await Search.Autocomplete("ab c", "Person")).Count);
             Assert.True(await Search.HasTimeline());
-            Assert.Equal(new[] { "POST /api/search?skip=10&limit=5", "POST /api/search/uids?skip=0&limit=3", "POST /api/search/parse", "GET /api/search/autocomplete?nodeType=Person&query=ab%20c", "GET /api/search/timeline/any" }, Sent);
+            Assert.Equal(new[] { "POST /api/search?skip=10&limit=5", "POST /api/search/uids?skip=0&limit=3", "POST /api/search/parse", "GET /api/search/autocomplete?nodeType=Person&query=ab%20c", "GET /api/search/timeline/any" }, _fixture.Sent);
             Assert.Equal("{\"Query\":{\"Value\":\"\"},\"IsMarkedAsNoResults\":false}", _fixture.Received[0].Body);
         }
 
@@ -60,7 +58,7 @@ namespace Mosaik.API.Tests
             Assert.Equal(2, (await Search.ListSavedFacets()).Length);
             await Search.SaveFacet("f 1", "{\"a\":1}");
             await Search.DeleteSavedFacet(facet);
-            Assert.Equal(new[] { "POST /api/search/settings", "GET /api/search/settings/replacements", $"DELETE /api/search/settings/replacements/{rep.UID}", "GET /api/search/facets/settings/inferencing", "DELETE /api/search/facets/settings/inferencing/nodes/Person", $"PUT /api/search/pin-result?searchTerm=my%20term&target={target}", "POST /api/query?format=WM_UIDS&emitResults=true", "GET /api/search/saved-facet", "PUT /api/search/saved-facet?name=f%201", $"DELETE /api/search/saved-facet?uid={facet}" }, Sent);
+            Assert.Equal(new[] { "POST /api/search/settings", "GET /api/search/settings/replacements", $"DELETE /api/search/settings/replacements/{rep.UID}", "GET /api/search/facets/settings/inferencing", "DELETE /api/search/facets/settings/inferencing/nodes/Person", $"PUT /api/search/pin-result?searchTerm=my%20term&target={target}", "POST /api/query?format=WM_UIDS&emitResults=true", "GET /api/search/saved-facet", "PUT /api/search/saved-facet?name=f%201", $"DELETE /api/search/saved-facet?uid={facet}" }, _fixture.Sent);
             Assert.Equal("{\"StartAtUIDs\":null,\"StartAtNodeType\":\"_PinnedResult\",\"StartAtKeys\":[],\"StartAtTargetQuery\":false,\"Take\":100000,\"Predict\":null}", _fixture.Received[6].Body);
             Assert.Equal("{\"a\":1}", _fixture.Received[8].Body);
         }
@@ -92,7 +90,7 @@ namespace Mosaik.API.Tests
             var cached = UID128.New();
             _fixture.Use(new Dictionary<string, object> { ["POST search"] = new { Count = "7" } });
             Assert.Equal("7", (await Search.GetAsync(Req(), 3, 20, cached)).Count);
-            Assert.Equal("POST /api/search?skip=40&limit=20", Sent.Single());
+            Assert.Equal("POST /api/search?skip=40&limit=20", _fixture.Sent.Single());
             Assert.Equal(cached.ToString(), Search.GetSearchHeaders(cached)["query-cache"]);
             Assert.Empty(Search.GetSearchHeaders(null));
         }

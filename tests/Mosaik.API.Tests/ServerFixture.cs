@@ -39,6 +39,11 @@ namespace Mosaik.API.Tests
         public IReadOnlyList<Received> Received => Server.Received.Skip(_seen).ToList();
 
         /// <summary>
+        /// Method, path and query of each request since the last Use.
+        /// </summary>
+        public string[] Sent => Received.Select(r => r.Method + " " + r.PathAndQuery).ToArray();
+
+        /// <summary>
         /// Asserts that request i since the last Use was this method and path after /api/ (with its query), and returns it.
         /// </summary>
         public Received At(int i, string request)

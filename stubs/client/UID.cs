@@ -6,8 +6,8 @@ using Newtonsoft.Json;
 
 namespace UID
 {
-    [JsonConverter(typeof(UID128JsonConverter))]
-    [TypeConverter(typeof(UID128TypeConverter))]
+    [JsonConverter(typeof(UIDJsonConverter))]
+    [TypeConverter(typeof(UIDTypeConverter))]
     public sealed class UID128 : IEquatable<UID128>
     {
         internal const int Length = 22;
@@ -44,8 +44,8 @@ namespace UID
         public override string ToString() => _value;
     }
 
-    [JsonConverter(typeof(UID64JsonConverter))]
-    [TypeConverter(typeof(UID64TypeConverter))]
+    [JsonConverter(typeof(UIDJsonConverter))]
+    [TypeConverter(typeof(UIDTypeConverter))]
     public sealed class UID64 : IEquatable<UID64>
     {
         internal const int Length = 11;
@@ -85,13 +85,16 @@ namespace UID
         public static string Random(int length) => new string(RandomNumberGenerator.GetItems<char>(Digits, length));
     }
 
-    public sealed class UID128JsonConverter : JsonConverter
+    /// <summary>
+    /// Reads and writes a UID as its string form in JSON values.
+    /// </summary>
+    public sealed class UIDJsonConverter : JsonConverter
     {
-        public override bool CanConvert(Type objectType) => objectType == typeof(UID128);
+        public override bool CanConvert(Type objectType) => objectType == typeof(UID128) || objectType == typeof(UID64);
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            return reader.TokenType == JsonToken.Null ? null : new UID128(Convert.ToString(reader.Value, CultureInfo.InvariantCulture));
+            return reader.TokenType == JsonToken.Null ? null : UIDTypeConverter.Parse(objectType, Convert.ToString(reader.Value, CultureInfo.InvariantCulture));
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
@@ -100,39 +103,25 @@ namespace UID
         }
     }
 
-    public sealed class UID64JsonConverter : JsonConverter
+    /// <summary>
+    /// Converts a UID to and from its string form, which is how JSON dictionary keys are read and written.
+    /// </summary>
+    public sealed class UIDTypeConverter : TypeConverter
     {
-        public override bool CanConvert(Type objectType) => objectType == typeof(UID64);
+        private readonly Type _type;
 
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public UIDTypeConverter(Type type)
         {
-            return reader.TokenType == JsonToken.Null ? null : new UID64(Convert.ToString(reader.Value, CultureInfo.InvariantCulture));
+            _type = type;
         }
 
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-        {
-            writer.WriteValue(value?.ToString());
-        }
-    }
+        internal static object Parse(Type type, string uid) => type == typeof(UID64) ? new UID64(uid) : new UID128(uid);
 
-    public sealed class UID128TypeConverter : TypeConverter
-    {
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) => sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType) => destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
 
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => value is string s ? new UID128(s) : base.ConvertFrom(context, culture, value);
-
-        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType) => destinationType == typeof(string) ? value?.ToString() : base.ConvertTo(context, culture, value, destinationType);
-    }
-
-    public sealed class UID64TypeConverter : TypeConverter
-    {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) => sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
-
-        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType) => destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
-
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => value is string s ? new UID64(s) : base.ConvertFrom(context, culture, value);
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value) => value is string s ? Parse(_type, s) : base.ConvertFrom(context, culture, value);
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType) => destinationType == typeof(string) ? value?.ToString() : base.ConvertTo(context, culture, value, destinationType);
     }

@@ -15,13 +15,11 @@ namespace Mosaik.API.Tests
             _fixture.Use();
         }
 
-        private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
-
         [Fact]
         public async Task Chat_prompts_messages_and_message_context()
         {
             var node = UID128.New(); var chat = UID128.New(); var msg = UID128.New();
-            Use(("POST chatai/new-node-chat-with-prompt", new { }), ("POST chatai/post-message", msg), ($"GET chatmessages/message-context/{msg}", new { }));
+            _fixture.Use(("POST chatai/new-node-chat-with-prompt", new { }), ("POST chatai/post-message", msg), ($"GET chatmessages/message-context/{msg}", new { }));
 
             Assert.NotNull(await ChatAI.RunPromptOnNodes(null, new[] { node }, "sum up", "N"));
             Assert.Equal(msg, await ChatAI.PostMessage(chat, "hi", true));
@@ -37,7 +35,7 @@ namespace Mosaik.API.Tests
         public async Task Comments_are_created_and_deleted()
         {
             var node = UID128.New(); var comment = UID128.New();
-            Use(("POST comments/new", comment));
+            _fixture.Use(("POST comments/new", comment));
 
             Assert.Equal(comment, await Comments.CreateCommentFor(node, "nice", (CommentType)1));
             await Comments.DeleteComment(node, "c1");
@@ -51,7 +49,7 @@ namespace Mosaik.API.Tests
         {
             var a = UID128.New(); var b = UID128.New();
             var results = new List<string>();
-            Use(("POST comments/many", new Dictionary<string, bool> { [a] = true }));
+            _fixture.Use(("POST comments/many", new Dictionary<string, bool> { [a] = true }));
 
             Comments.AreThereCommentsFor(a, r => { lock (results) results.Add("a1" + r); });
             Comments.AreThereCommentsFor(a, r => { lock (results) results.Add("a2" + r); });
@@ -76,7 +74,7 @@ namespace Mosaik.API.Tests
                 Comments = new[] { new { UID = UID128.New(), Author = me, TextContent = "x" }, new { UID = UID128.New(), Author = other, TextContent = "y" } },
                 MoreCommentsAvailable = true
             };
-            Use(($"GET comments/{node}", feed), ($"GET comments/single/{node}", new { Authors = feed.Authors, Comments = feed.Comments.Skip(1) }));
+            _fixture.Use(($"GET comments/{node}", feed), ($"GET comments/single/{node}", new { Authors = feed.Authors, Comments = feed.Comments.Skip(1) }));
             try
             {
                 (CurrentUser.UID, CurrentUser.IsAdmin) = (me, false);
@@ -99,7 +97,7 @@ namespace Mosaik.API.Tests
         public async Task Notes_are_created_updated_and_deleted()
         {
             var note = UID128.New();
-            Use(("PUT notes/new", note));
+            _fixture.Use(("PUT notes/new", note));
 
             Assert.Equal(note, await Notes.NewAsync());
             await Notes.UpdateAsync(note, "T", "<p/>", "icon");
@@ -114,7 +112,7 @@ namespace Mosaik.API.Tests
         {
             var cal = UID128.New(); var ev = UID128.New();
             var start = new DateTimeOffset(2024, 5, 1, 8, 0, 0, TimeSpan.FromHours(2));
-            Use(($"POST calendar/{cal}/events", new[] { new { }, new { } }), ($"GET calendar/{cal}/first-day-of-week", "Monday"));
+            _fixture.Use(($"POST calendar/{cal}/events", new[] { new { }, new { } }), ($"GET calendar/{cal}/first-day-of-week", "Monday"));
 
             Assert.Equal(2, (await Calendar.ListCalendarEvents(cal, start, start.AddDays(7))).Length);
             Assert.Equal("Monday", await Calendar.GetFirstDayOfWeek(cal));
@@ -128,10 +126,10 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task Time_zones_are_fetched_once_and_again_after_a_failure()
         {
-            Use(("500 GET calendar/time-zones", "down"));
+            _fixture.Use(("500 GET calendar/time-zones", "down"));
             await Assert.ThrowsAnyAsync<Exception>(() => Calendar.ListTimeZones());
 
-            Use(("GET calendar/time-zones", new Dictionary<string, object> { ["UTC"] = new { } }));
+            _fixture.Use(("GET calendar/time-zones", new Dictionary<string, object> { ["UTC"] = new { } }));
             Assert.Equal("UTC", (await Calendar.ListTimeZones()).Keys.Single());
             Assert.Same(await Calendar.ListTimeZones(), await Calendar.ListTimeZones());
             Assert.Single(_fixture.Received);
@@ -141,7 +139,7 @@ namespace Mosaik.API.Tests
         public async Task Contacts_are_looked_up_and_logo_addresses_need_no_request()
         {
             var contact = UID128.New(); var org = UID128.New();
-            Use(("POST contacts/from-email", contact), ("GET contacts/list-contact-sources", new[] { "Mail", "CRM" }), ($"GET contacts/org/{org}", new { }));
+            _fixture.Use(("POST contacts/from-email", contact), ("GET contacts/list-contact-sources", new[] { "Mail", "CRM" }), ($"GET contacts/org/{org}", new { }));
 
             Assert.Equal(contact, await Contacts.FromEmail("a+b@x.io"));
             Assert.Equal(new[] { "Mail", "CRM" }, await Contacts.ListContactSources());

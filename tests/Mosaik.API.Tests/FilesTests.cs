@@ -15,14 +15,12 @@ namespace Mosaik.API.Tests
             _fixture.Use();
         }
 
-        private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
-
         [Fact]
         public async Task Files_blobs_folders_and_extractor_status()
         {
             var file = UID128.New(); var blob = UID128.New(); var folder = UID128.New(); var me = UID128.New();
             var oldUid = CurrentUser.UID;
-            Use(($"GET files/file/{file}/download/{me}", "text"), ("GET files/get-file-path", new { Value = "C:/a.txt" }), ($"GET blob/{blob}", "abc"),
+            _fixture.Use(($"GET files/file/{file}/download/{me}", "text"), ("GET files/get-file-path", new { Value = "C:/a.txt" }), ($"GET blob/{blob}", "abc"),
                 ($"GET folder/path/{folder}", new[] { new { }, new { } }), ("POST extractor/status/source", new { }));
             try
             {
@@ -56,7 +54,7 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task Endpoints_show_a_status_toast_when_slow_and_write_embedded_html_into_the_mounted_iframe()
         {
-            Use(("POST cce/run/slow/q", "step 1\n{\"A\":1}"), ("POST cce/run/page", "<p>a</p>\n<p>b</p>"));
+            _fixture.Use(("POST cce/run/slow/q", "step 1\n{\"A\":1}"), ("POST cce/run/page", "<p>a</p>\n<p>b</p>"));
             var console = Console.Out;
             var toasts = Toast.Shown.Count;
             Console.SetOut(new SlowOut());

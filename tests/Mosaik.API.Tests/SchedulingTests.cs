@@ -13,15 +13,13 @@ namespace Mosaik.API.Tests
             _fixture.Use();
         }
 
-        private void Use(params (string, object)[] replies) => _fixture.Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
-
         private static Setting[] Settings => new[] { new Setting(), new Setting { IsReadOnly = true } };
 
         [Fact]
         public async Task Scheduled_tasks_are_listed_named_and_created()
         {
             var task = UID128.New();
-            Use(("GET scheduling/list", new { Tasks = new[] { new { UID = task, Name = "Sync", IsEnabled = true } } }),
+            _fixture.Use(("GET scheduling/list", new { Tasks = new[] { new { UID = task, Name = "Sync", IsEnabled = true } } }),
                 ("GET library/connector/info", new Dictionary<string, object> { ["Drive"] = new { }, ["Mail"] = new { } }), ("PUT scheduling/new", task));
 
             var existing = Assert.Single(await Scheduling.GetExisting());
@@ -37,7 +35,7 @@ namespace Mosaik.API.Tests
         public async Task Data_sources_and_rss_feeds()
         {
             var task = UID128.New();
-            Use(("PUT datasources/new", (string)task), ("GET datasources/can-connect-more", new { Value = true }), ("POST datasources/rss-add", new { }));
+            _fixture.Use(("PUT datasources/new", (string)task), ("GET datasources/can-connect-more", new { Value = true }), ("POST datasources/rss-add", new { }));
 
             Assert.Equal(task, await DataSources.NewTask((ScheduledTaskType)4, Settings));
             Assert.True(await DataSources.CanConnectMore(false, true, false));
@@ -54,13 +52,13 @@ namespace Mosaik.API.Tests
         {
             var type = (ScheduledTaskType)7;
             var task = UID128.New();
-            Use(("PUT datasources/simple", "limit reached"));
+            _fixture.Use(("PUT datasources/simple", "limit reached"));
             await Assert.ThrowsAsync<Exception>(() => DataSources.SimpleConnect(type));
             Assert.Equal(UID128.Empty, await DataSources.SimpleConnect(type));
             Assert.Single(_fixture.Received);
 
             await DataSources.SimpleDisconnect(type);
-            Use(("PUT datasources/simple", (string)task));
+            _fixture.Use(("PUT datasources/simple", (string)task));
             Assert.Equal(task, await DataSources.SimpleConnect(type));
             Assert.Equal(new[] { "PUT /api/datasources/simple?type=7" }, _fixture.Sent);
         }
@@ -68,7 +66,7 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task Usage_counts_by_query_and_week()
         {
-            Use(("GET usage/searches/counts-per-query", new { cats = 3.5 }), ("GET usage/stats/opened-results/byweek", new { w1 = new { File = 2 } }));
+            _fixture.Use(("GET usage/searches/counts-per-query", new { cats = 3.5 }), ("GET usage/stats/opened-results/byweek", new { w1 = new { File = 2 } }));
 
             Assert.Equal(3.5f, (await Usage.GetQueryCounts(7))["cats"]);
             Assert.Equal(2, (await Usage.GetOpenedResultsByTypeByWeek())["w1"]["File"]);
@@ -79,7 +77,7 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task UI_theme_tips_and_source_display_settings()
         {
-            Use(("GET ui/display-tips", new[] { 1, 2 }));
+            _fixture.Use(("GET ui/display-tips", new[] { 1, 2 }));
 
             Assert.Equal(new[] { (UserTips)1, (UserTips)2 }, await UI.GetUserTipsToDisplay());
             await UI.SetTheme((PreferredTheme)1);

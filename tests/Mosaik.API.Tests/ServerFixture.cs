@@ -33,6 +33,8 @@ namespace Mosaik.API.Tests
             _seen = Server.Received.Count;
         }
 
+        public void Use(params (string, object)[] replies) => Use(replies.ToDictionary(r => r.Item1, r => r.Item2));
+
         /// <summary>
         /// What the stand-in received since the last Use.
         /// </summary>

@@ -1,7 +1,7 @@
 // Request and result types of the audit log calls (Audit.cs).
 namespace Mosaik.Schema
 {
-    public class AuditActivity
+    public class AuditActivity : PlainObject
     {
     }
 
@@ -13,19 +13,19 @@ namespace Mosaik.Schema
     {
     }
 
-    public class AuditLogRetentionResponse
+    public class AuditLogRetentionResponse : PlainObject
     {
     }
 
-    public class TimeFacetRequest
+    public class TimeFacetRequest : PlainObject
     {
     }
 
-    public class TimeFacetResult
+    public class TimeFacetResult : PlainObject
     {
     }
 
-    public class AuditActivityRequest
+    public class AuditActivityRequest : PlainObject
     {
         public UID128[] UserUIDs { get; set; }
         public UID128[] TargetUIDs { get; set; }

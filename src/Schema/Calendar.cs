@@ -1,19 +1,19 @@
 // Mosaik.Schema: calendars, events and time zones.
 namespace Mosaik.Schema
 {
-    public class CalendarData
+    public class CalendarData : PlainObject
     {
     }
 
-    public class CalendarEventImported
+    public class CalendarEventImported : PlainObject
     {
     }
 
-    public class CalendarEventUpdateData
+    public class CalendarEventUpdateData : PlainObject
     {
     }
 
-    public class TimeZoneInfoData
+    public class TimeZoneInfoData : PlainObject
     {
     }
 
@@ -25,7 +25,7 @@ namespace Mosaik.Schema
     {
     }
 
-    public class CalendarDateRange
+    public class CalendarDateRange : PlainObject
     {
         public DateTimeOffset Start { get; set; }
         public DateTimeOffset End { get; set; }

@@ -1,33 +1,33 @@
 // Mosaik.Schema: AI assistants, chats and chat messages.
 namespace Mosaik.Schema
 {
-    public class AIAssistantTemplate
+    public class AIAssistantTemplate : PlainObject
     {
     }
 
-    public class ChatAIDraftEmailRequest
+    public class ChatAIDraftEmailRequest : PlainObject
     {
     }
 
-    public class ChatAIModelState
+    public class ChatAIModelState : PlainObject
     {
     }
 
-    public class ChatAI_Message
+    public class ChatAI_Message : PlainObject
     {
     }
 
-    public class ChatMetadata
+    public class ChatMetadata : PlainObject
     {
     }
 
-    public class CustomChatWithNode
+    public class CustomChatWithNode : PlainObject
     {
         public string Prompt { get; set; }
         public UID128[] UIDs { get; set; }
     }
 
-    public class MessageContext
+    public class MessageContext : PlainObject
     {
     }
 }

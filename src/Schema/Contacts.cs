@@ -1,11 +1,11 @@
 // Mosaik.Schema: contacts and organizations.
 namespace Mosaik.Schema
 {
-    public class ContactData
+    public class ContactData : PlainObject
     {
     }
 
-    public class OrganizationData
+    public class OrganizationData : PlainObject
     {
     }
 }

@@ -6,20 +6,20 @@ namespace Mosaik.Schema
         None
     }
 
-    public class ScheduledTaskRunningProgress
+    public class ScheduledTaskRunningProgress : PlainObject
     {
     }
 
-    public class FolderInfo
+    public class FolderInfo : PlainObject
     {
     }
 
-    public class ExternalConnectorInfo
+    public class ExternalConnectorInfo : PlainObject
     {
         public string Name { get; set; }
     }
 
-    public class UserDataConnectorTask
+    public class UserDataConnectorTask : PlainObject
     {
     }
 
@@ -27,11 +27,11 @@ namespace Mosaik.Schema
     {
     }
 
-    public class SyncFrequencyBody
+    public class SyncFrequencyBody : PlainObject
     {
     }
 
-    public class RssFeedConfig
+    public class RssFeedConfig : PlainObject
     {
         public string Url { get; set; }
         public string DisplayName { get; set; }
@@ -39,7 +39,7 @@ namespace Mosaik.Schema
         public SyncFrequency? SyncFrequency { get; set; }
     }
 
-    public class DisconnectUserBody
+    public class DisconnectUserBody : PlainObject
     {
         public bool RemoveUser { get; set; }
     }

@@ -1,15 +1,15 @@
 // Mosaik.Schema: desktop app accounts, plans, updates, emails, clipboard, hot keys and preferences.
 namespace Mosaik.Schema
 {
-    public class CreateAccountRequest
+    public class CreateAccountRequest : PlainObject
     {
     }
 
-    public class ConfirmAccountRequest
+    public class ConfirmAccountRequest : PlainObject
     {
     }
 
-    public class ConnectWorkspaceResponse
+    public class ConnectWorkspaceResponse : PlainObject
     {
     }
 
@@ -21,23 +21,23 @@ namespace Mosaik.Schema
     {
     }
 
-    public class PricePlans
+    public class PricePlans : PlainObject
     {
     }
 
-    public class PlanInformation
+    public class PlanInformation : PlainObject
     {
     }
 
-    public class UpdateInformation
+    public class UpdateInformation : PlainObject
     {
     }
 
-    public class WebsiteChangelog
+    public class WebsiteChangelog : PlainObject
     {
     }
 
-    public class SimpleSearchResult
+    public class SimpleSearchResult : PlainObject
     {
     }
 
@@ -45,11 +45,11 @@ namespace Mosaik.Schema
     {
     }
 
-    public class DraftEmail
+    public class DraftEmail : PlainObject
     {
     }
 
-    public class MoveEmailTargets
+    public class MoveEmailTargets : PlainObject
     {
     }
 
@@ -57,47 +57,47 @@ namespace Mosaik.Schema
     {
     }
 
-    public class ClipboardOptions
+    public class ClipboardOptions : PlainObject
     {
     }
 
-    public class HotKeys
+    public class HotKeys : PlainObject
     {
     }
 
-    public class HotkeyStatus
+    public class HotkeyStatus : PlainObject
     {
     }
 
-    public class AppPreferences
+    public class AppPreferences : PlainObject
     {
     }
 
-    public class CalendarPreferences
+    public class CalendarPreferences : PlainObject
     {
     }
 
-    public class ContactsPreferences
+    public class ContactsPreferences : PlainObject
     {
     }
 
-    public class FileContentPreferences
+    public class FileContentPreferences : PlainObject
     {
     }
 
-    public class NotesPreferences
+    public class NotesPreferences : PlainObject
     {
     }
 
-    public class StorageInformation
+    public class StorageInformation : PlainObject
     {
     }
 
-    public class ChangeBoost
+    public class ChangeBoost : PlainObject
     {
     }
 
-    public class RecentHomeViewElement
+    public class RecentHomeViewElement : PlainObject
     {
     }
 }

@@ -1,11 +1,11 @@
 // Mosaik.Schema: files, previews, transcripts, folders and notes.
 namespace Mosaik.Schema
 {
-    public class FileInfo
+    public class FileInfo : PlainObject
     {
     }
 
-    public class AudioTranscript
+    public class AudioTranscript : PlainObject
     {
     }
 
@@ -14,19 +14,19 @@ namespace Mosaik.Schema
         None
     }
 
-    public class FilePagesResponse
+    public class FilePagesResponse : PlainObject
     {
     }
 
-    public class Folder
+    public class Folder : PlainObject
     {
     }
 
-    public class FoldersResponse
+    public class FoldersResponse : PlainObject
     {
     }
 
-    public class NoteData
+    public class NoteData : PlainObject
     {
         public UID128 UID { get; set; }
         public string Title { get; set; }

@@ -1,31 +1,31 @@
 // Request and result types of the node graph calls (nodes.cs).
 namespace Mosaik.Schema
 {
-    public class ExpandRequest
+    public class ExpandRequest : PlainObject
     {
     }
 
-    public class ExpandResponse
+    public class ExpandResponse : PlainObject
     {
     }
 
-    public class ExpandWithEdgesRequest
+    public class ExpandWithEdgesRequest : PlainObject
     {
     }
 
-    public class ExpandResponseWithEdges
+    public class ExpandResponseWithEdges : PlainObject
     {
     }
 
-    public class NodeNeighborsSummary
+    public class NodeNeighborsSummary : PlainObject
     {
     }
 
-    public class NodeOwners
+    public class NodeOwners : PlainObject
     {
     }
 
-    public class PathBetweenRequest
+    public class PathBetweenRequest : PlainObject
     {
     }
 }

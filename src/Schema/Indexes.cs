@@ -1,19 +1,19 @@
 // Result types of the index calls (Indexes.cs).
 namespace Mosaik.Schema
 {
-    public class IndexInfo
+    public class IndexInfo : PlainObject
     {
     }
 
-    public class IndexStatus
+    public class IndexStatus : PlainObject
     {
     }
 
-    public class IndexesStatus
+    public class IndexesStatus : PlainObject
     {
     }
 
-    public class SimilarityIndexInfo
+    public class SimilarityIndexInfo : PlainObject
     {
     }
 }

@@ -27,14 +27,14 @@ namespace Mosaik.Schema
         vietnamese_VN_vi
     }
 
-    public class LanguageDTO
+    public class LanguageDTO : PlainObject
     {
         public Language Language { get; set; }
 
         public static explicit operator Language(LanguageDTO dto) => dto.Language;
     }
 
-    public class LanguageRequest
+    public class LanguageRequest : PlainObject
     {
         public LanguageDTO Language { get; set; }
     }

@@ -1,27 +1,27 @@
 // Request and result types of the NLP calls (NLP.cs).
 namespace Mosaik.Schema
 {
-    public class LinkingIndexesInfo
+    public class LinkingIndexesInfo : PlainObject
     {
     }
 
-    public class LinkingInfo
+    public class LinkingInfo : PlainObject
     {
     }
 
-    public class ModelInfo
+    public class ModelInfo : PlainObject
     {
     }
 
-    public class NodeTypeAndField
+    public class NodeTypeAndField : PlainObject
     {
     }
 
-    public class SearchLinkingInfo
+    public class SearchLinkingInfo : PlainObject
     {
     }
 
-    public class PipelineInfo
+    public class PipelineInfo : PlainObject
     {
         public string Name { get; set; }
     }

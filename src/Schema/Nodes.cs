@@ -1,19 +1,19 @@
 // Mosaik.Schema: nodes, parsed documents and the batched neighbor and added-by requests.
 namespace Mosaik.Schema
 {
-    public class Node
+    public class Node : PlainObject
     {
     }
 
-    public class Document
+    public class Document : PlainObject
     {
     }
 
-    public class NeighborsRequest
+    public class NeighborsRequest : PlainObject
     {
         public OutInfo[] Requests { get; set; }
 
-        public class OutInfo
+        public class OutInfo : PlainObject
         {
             public UID128 UID { get; set; }
             public string NodeType { get; set; }
@@ -26,12 +26,12 @@ namespace Mosaik.Schema
         }
     }
 
-    public class AddedByAggregatedRequest
+    public class AddedByAggregatedRequest : PlainObject
     {
         public Dictionary<UID128, UID128[]> TopicsAndNodes { get; set; }
     }
 
-    public class AddedByResponse
+    public class AddedByResponse : PlainObject
     {
         /// <summary>
         /// Topic UID, then node UID, to the UIDs that added the node to the topic.

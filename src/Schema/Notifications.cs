@@ -1,7 +1,7 @@
 // Mosaik.Schema: notifications, suggestions and the message types sent over the web socket.
 namespace Mosaik.Schema
 {
-    public class Notification
+    public class Notification : PlainObject
     {
         public string Title { get; set; }
         public string HtmlContent { get; set; }
@@ -16,11 +16,11 @@ namespace Mosaik.Schema
     {
     }
 
-    public class NotificationList
+    public class NotificationList : PlainObject
     {
     }
 
-    public class SuggestionData
+    public class SuggestionData : PlainObject
     {
     }
 

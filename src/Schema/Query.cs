@@ -13,7 +13,7 @@ namespace Mosaik.Schema
             PREDICTED
         }
 
-        public class EmitPredictions
+        public class EmitPredictions : PlainObject
         {
             public int Count { get; set; }
             public float Cutoff { get; set; }
@@ -27,11 +27,11 @@ namespace Mosaik.Schema
         All
     }
 
-    public class Results
+    public class Results : PlainObject
     {
     }
 
-    public class UIDResults
+    public class UIDResults : PlainObject
     {
         public ReadOnlyArray<UID128> UIDs { get; set; }
 
@@ -41,15 +41,15 @@ namespace Mosaik.Schema
         }
     }
 
-    public class NeighborsSummaryResults
+    public class NeighborsSummaryResults : PlainObject
     {
     }
 
-    public class SummaryResults
+    public class SummaryResults : PlainObject
     {
     }
 
-    public class PredictionResults
+    public class PredictionResults : PlainObject
     {
     }
 }

@@ -1,7 +1,7 @@
 // Mosaik.Schema: search requests, results, facets, signals and synonyms.
 namespace Mosaik.Schema
 {
-    public class SearchRequest
+    public class SearchRequest : PlainObject
     {
         public SearchQuery Query { get; set; }
         public bool IsMarkedAsNoResults { get; set; }
@@ -15,36 +15,36 @@ namespace Mosaik.Schema
         }
     }
 
-    public class SearchQuery
+    public class SearchQuery : PlainObject
     {
         public string Value { get; set; }
     }
 
-    public class SearchResult
+    public class SearchResult : PlainObject
     {
         public SearchRequest Request { get; set; }
         public string Count { get; set; }
         public ReadOnlyArray<SearchHit> Results { get; set; }
     }
 
-    public class SearchHit
+    public class SearchHit : PlainObject
     {
     }
 
-    public class ForcedSearchReplacement
+    public class ForcedSearchReplacement : PlainObject
     {
         public UID128 UID { get; set; }
     }
 
-    public class FacetsSettings
+    public class FacetsSettings : PlainObject
     {
     }
 
-    public class SavedFacet
+    public class SavedFacet : PlainObject
     {
     }
 
-    public class AutocompleteSuggestion
+    public class AutocompleteSuggestion : PlainObject
     {
     }
 
@@ -54,15 +54,15 @@ namespace Mosaik.Schema
         Search
     }
 
-    public class QueryStats
+    public class QueryStats : PlainObject
     {
     }
 
-    public class SynonymsSettingsSerializable
+    public class SynonymsSettingsSerializable : PlainObject
     {
     }
 
-    public class SynonymsResponse
+    public class SynonymsResponse : PlainObject
     {
         public int TotalCount { get; set; }
 

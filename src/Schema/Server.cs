@@ -1,43 +1,43 @@
 // Mosaik.Schema: server administration: backups, counters, licenses, first-run status and code endpoints.
 namespace Mosaik.Schema
 {
-    public class BackupInfo
+    public class BackupInfo : PlainObject
     {
     }
 
-    public class GraphCounters
+    public class GraphCounters : PlainObject
     {
     }
 
-    public class ExternalLicenseInfo
+    public class ExternalLicenseInfo : PlainObject
     {
     }
 
-    public class LicenseData
+    public class LicenseData : PlainObject
     {
     }
 
-    public class LicenseInfo
+    public class LicenseInfo : PlainObject
     {
     }
 
-    public class OOBEStatus
+    public class OOBEStatus : PlainObject
     {
     }
 
-    public class CodeEndpoint
+    public class CodeEndpoint : PlainObject
     {
     }
 
-    public class CodeEndpointCreateResult
+    public class CodeEndpointCreateResult : PlainObject
     {
     }
 
-    public class CompileError
+    public class CompileError : PlainObject
     {
     }
 
-    public class EndpointsResponse
+    public class EndpointsResponse : PlainObject
     {
     }
 }

@@ -1,20 +1,20 @@
 // Mosaik.Schema: settings, themes, tips and AI search preferences.
 namespace Mosaik.Schema
 {
-    public class SettingsHolder
+    public class SettingsHolder : PlainObject
     {
     }
 
-    public class Setting
+    public class Setting : PlainObject
     {
         public bool IsReadOnly { get; set; }
     }
 
-    public class SourceDisplaySetting
+    public class SourceDisplaySetting : PlainObject
     {
     }
 
-    public class FrontEndSettings
+    public class FrontEndSettings : PlainObject
     {
     }
 
@@ -26,11 +26,11 @@ namespace Mosaik.Schema
     {
     }
 
-    public class AISearchPreferences
+    public class AISearchPreferences : PlainObject
     {
     }
 
-    public class AISearchStatus
+    public class AISearchStatus : PlainObject
     {
     }
 }

@@ -1,23 +1,23 @@
 // Mosaik.Schema: spaces and their content.
 namespace Mosaik.Schema
 {
-    public class SpacesMetadata
+    public class SpacesMetadata : PlainObject
     {
     }
 
-    public class UserDefinedSpaceMetadata
+    public class UserDefinedSpaceMetadata : PlainObject
     {
     }
 
-    public class SavedSearchSpaceMetadata
+    public class SavedSearchSpaceMetadata : PlainObject
     {
     }
 
-    public class SpaceContent
+    public class SpaceContent : PlainObject
     {
     }
 
-    public class ParentSpacesResponse
+    public class ParentSpacesResponse : PlainObject
     {
     }
 }

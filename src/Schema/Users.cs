@@ -1,64 +1,64 @@
 // Mosaik.Schema: users, groups, shared access, passwords, tokens and sign-in providers.
 namespace Mosaik.Schema
 {
-    public class UserData
+    public class UserData : PlainObject
     {
     }
 
-    public class UserPreferencesShared
+    public class UserPreferencesShared : PlainObject
     {
     }
 
-    public class ProtectedPassword
+    public class ProtectedPassword : PlainObject
     {
         public string NewPassword { get; set; }
     }
 
-    public class UserAndToken
+    public class UserAndToken : PlainObject
     {
     }
 
-    public class UserResult
+    public class UserResult : PlainObject
     {
     }
 
-    public class UsersResult
+    public class UsersResult : PlainObject
     {
         public ReadOnlyArray<UserResult> Users { get; set; }
         public ReadOnlyArray<UserResult> Admins { get; set; }
     }
 
-    public class GroupNode
+    public class GroupNode : PlainObject
     {
         public string Name { get; set; }
     }
 
-    public class GroupDefinition
+    public class GroupDefinition : PlainObject
     {
         public string Name { get; set; }
         public string Description { get; set; }
         public bool Hidden { get; set; }
     }
 
-    public class AccessGroupsResult
+    public class AccessGroupsResult : PlainObject
     {
         public ReadOnlyArray<GroupNode> AccessGroups { get; set; }
     }
 
-    public class AdminAccessGroupsResult
+    public class AdminAccessGroupsResult : PlainObject
     {
         public ReadOnlyArray<GroupNode> AdminAccessGroups { get; set; }
     }
 
-    public class AccessListResponse
+    public class AccessListResponse : PlainObject
     {
     }
 
-    public class TokenSummary
+    public class TokenSummary : PlainObject
     {
     }
 
-    public class EnabledSsoProviders
+    public class EnabledSsoProviders : PlainObject
     {
     }
 }

@@ -1,30 +1,32 @@
 // Comment types of the comment calls (Comments.cs).
+using Mosaik.Schema;
+
 namespace Mosaik.Shared
 {
     public enum CommentType
     {
     }
 
-    public class NewCommentDetails
+    public class NewCommentDetails : PlainObject
     {
         public UID128 For { get; set; }
         public string TextContent { get; set; }
         public CommentType CommentType { get; set; }
     }
 
-    public class RawCommentsFeed
+    public class RawCommentsFeed : PlainObject
     {
         public AuthorInfo[] Authors { get; set; }
         public CommentInfo[] Comments { get; set; }
         public bool MoreCommentsAvailable { get; set; }
 
-        public class AuthorInfo
+        public class AuthorInfo : PlainObject
         {
             public UID128 UID { get; set; }
             public string FullName { get; set; }
         }
 
-        public class CommentInfo
+        public class CommentInfo : PlainObject
         {
             public UID128 UID { get; set; }
             public UID128 Author { get; set; }

@@ -40,7 +40,8 @@ namespace Mosaik.API.Tests
                 ["GET node/hidden"] = new { Hidden = new[] { new { } } },
                 [$"GET node/{uid}/pin"] = new { Value = true },
                 ["POST node/edge-count"] = new Dictionary<string, int> { [uid] = 4 },
-                [$"PUT node/{uid}/addalias"] = $"\"{alias}\""
+                [$"PUT node/{uid}/addalias"] = $"\"{alias}\"",
+                [$"GET node/{other}"] = new { UID = other, Type = "Person", Label = "Ada" }
             });
             Assert.Null(await Nodes.GetAsync(uid));
             await Nodes.HideNodeAsync(uid);
@@ -48,7 +49,8 @@ namespace Mosaik.API.Tests
             Assert.True(await Nodes.IsPinned(uid));
             Assert.Equal(4, (await Nodes.GetEdgeCount(uid, other))[uid]);
             Assert.Equal(alias, await Nodes.AddAlias(uid, "Bob", Language.german_DE_de, true));
-            Assert.Equal(new[] { $"GET /api/node/{uid}", $"POST /api/node/hide?uid={uid}", "GET /api/node/hidden?skip=10&limit=10", $"GET /api/node/{uid}/pin", "POST /api/node/edge-count", $"PUT /api/node/{uid}/addalias" }, _fixture.Sent);
+            Assert.Equal("Ada", (string)(await Nodes.GetAsync(other)).Fields["Label"]);
+            Assert.Equal(new[] { $"GET /api/node/{uid}", $"POST /api/node/hide?uid={uid}", "GET /api/node/hidden?skip=10&limit=10", $"GET /api/node/{uid}/pin", "POST /api/node/edge-count", $"PUT /api/node/{uid}/addalias", $"GET /api/node/{other}" }, _fixture.Sent);
             Assert.Equal($"[\"{uid}\",\"{other}\"]", _fixture.Received[4].Body);
             Assert.Equal("{\"Value\":\"Bob\",\"UID\":null,\"Language\":\"de\",\"IgnoreCase\":true}", _fixture.Received[5].Body);
         }

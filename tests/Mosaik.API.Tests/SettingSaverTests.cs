@@ -22,14 +22,12 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task Savers_load_update_and_save_their_settings()
         {
-            _fixture.Use(new Dictionary<string, object> { ["GET aisearch/preferences"] = new { }, ["GET desktop/clipboard"] = new { } });
-            AISearchPreferences preferences = null;
+            _fixture.Use(new Dictionary<string, object> { ["GET aisearch/preferences"] = new { Model = "m" }, ["GET desktop/clipboard"] = new { } });
             ClipboardOptions options = null;
-            await AISearch.SettingSaver().UpdateAsync(p => preferences = p);
+            await AISearch.SettingSaver().UpdateAsync(p => p.Fields["Enabled"] = true);
             await Desktop.SettingSaverForClipboardOptions().UpdateAsync(o => options = o);
-            Assert.NotNull(preferences);
             Assert.NotNull(options);
-            Assert.Equal(new[] { "GET /api/aisearch/preferences ", "POST /api/aisearch/preferences {}", "GET /api/desktop/clipboard ", "POST /api/desktop/clipboard {}" },
+            Assert.Equal(new[] { "GET /api/aisearch/preferences ", "POST /api/aisearch/preferences {\"Model\":\"m\",\"Enabled\":true}", "GET /api/desktop/clipboard ", "POST /api/desktop/clipboard {}" },
                 _fixture.Received.Select(r => $"{r.Method} {r.PathAndQuery} {r.Body}"));
         }
 

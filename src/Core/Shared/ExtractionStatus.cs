@@ -1,15 +1,17 @@
 // Result types of the extractor status calls (Extractor.cs).
+using Mosaik.Schema;
+
 namespace Mosaik.Core.Shared
 {
-    public class ExtractionStatus
+    public class ExtractionStatus : PlainObject
     {
     }
 
-    public class DesktopExtractorStatus
+    public class DesktopExtractorStatus : PlainObject
     {
     }
 
-    public class SourceFileExtractionStatus
+    public class SourceFileExtractionStatus : PlainObject
     {
     }
 }

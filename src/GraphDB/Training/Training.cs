@@ -1,11 +1,13 @@
 // Training types of the index training calls (Indexes.cs).
+using Mosaik.Schema;
+
 namespace Mosaik.GraphDB.Training
 {
-    public class TrainTestScores<T>
+    public class TrainTestScores<T> : PlainObject
     {
     }
 
-    public class TrainingUpdate
+    public class TrainingUpdate : PlainObject
     {
     }
 

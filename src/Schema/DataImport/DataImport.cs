@@ -1,35 +1,35 @@
 // Request and result types of the import and alias calls (nodes.cs).
 namespace Mosaik.Schema.DataImport
 {
-    public class AddAliasesRequest
+    public class AddAliasesRequest : PlainObject
     {
     }
 
-    public class AddEdgesRequest
+    public class AddEdgesRequest : PlainObject
     {
     }
 
-    public class ImportResponse
+    public class ImportResponse : PlainObject
     {
     }
 
-    public class ImportEdgeResponse
+    public class ImportEdgeResponse : PlainObject
     {
     }
 
-    public class GetAliasesForNodeTypeRequest
+    public class GetAliasesForNodeTypeRequest : PlainObject
     {
     }
 
-    public class AliasesList
+    public class AliasesList : PlainObject
     {
     }
 
-    public class NodesData
+    public class NodesData : PlainObject
     {
     }
 
-    public class Alias
+    public class Alias : PlainObject
     {
         public string Value { get; set; }
         public UID128 UID { get; set; }
@@ -37,7 +37,7 @@ namespace Mosaik.Schema.DataImport
         public bool IgnoreCase { get; set; }
     }
 
-    public class MergeNodesRequest
+    public class MergeNodesRequest : PlainObject
     {
         public ReadOnlyArray<UID128> ToMergeAndDelete { get; set; }
     }

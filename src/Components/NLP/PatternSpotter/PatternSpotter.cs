@@ -1,23 +1,25 @@
 // Pattern spotter types of the NLP calls (NLP.cs).
+using Mosaik.Schema;
+
 namespace Mosaik.Components.NLP.PatternSpotter
 {
-    public class SerializableMatchingPattern
+    public class SerializableMatchingPattern : PlainObject
     {
     }
 
-    public class ShapeAndExamples
+    public class ShapeAndExamples : PlainObject
     {
     }
 
-    public class SpotterFromGraphInfo
+    public class SpotterFromGraphInfo : PlainObject
     {
     }
 
-    public class TemporaryModelTestRequest
+    public class TemporaryModelTestRequest : PlainObject
     {
     }
 
-    public class EntityInfo
+    public class EntityInfo : PlainObject
     {
     }
 }

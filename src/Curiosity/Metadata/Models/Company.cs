@@ -1,7 +1,9 @@
 // Company details from the metadata service (Metadata.cs).
+using Mosaik.Schema;
+
 namespace Curiosity.Metadata.Models
 {
-    public class Company
+    public class Company : PlainObject
     {
     }
 }

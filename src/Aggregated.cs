@@ -768,17 +768,16 @@ namespace Mosaik.API
                         // wins. An empty or null value is passed on only when the request asked
                         // for CallbackOnNull and it is the last field.
                         var fields = kv.Value.Field.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                        var called = false;
                         if (resultTable.TryGetValue(kv.Key.ToString(), out var fieldTable))
                         {
                             for (int index = 0; index < fields.Length; ++index)
                             {
                                 var field = fields[index];
-                                // If the node is missing from resultTable, or none of its fields
-                                // match, the Action is never invoked. Awaiters created with
-                                // callbackOnNull then wait forever.
                                 if (fieldTable.TryGetValue(field, out var result) && (!string.IsNullOrEmpty(result) || (kv.Value.CallbackOnNull && fields.Length - 1 == index)))
                                 {
                                     kv.Value.Action(result);
+                                    called = true;
 
                                     // Values starting with "No field" are passed to the caller but
                                     // not cached, so they are fetched again next time.
@@ -790,6 +789,9 @@ namespace Mosaik.API
                                 }
                             }
                         }
+                        // If the node is missing from resultTable, or none of its fields match,
+                        // a request with CallbackOnNull gets null, so its awaiter completes.
+                        if (!called && kv.Value.CallbackOnNull) kv.Value.Action(null);
                     }
                 }).FireAndForget();
             }

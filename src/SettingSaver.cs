@@ -62,10 +62,10 @@ namespace Mosaik.API
 			var tcs = new TaskCompletionSource<bool>();
 			this.Update(updateAction, (T s) => 
 			{ 
-				tcs.SetResult(true); 
+				tcs.TrySetResult(true); 
 			}, (Exception e) => 
 			{
-				tcs.SetException(e); 
+				tcs.TrySetException(e); 
 			});
 			await tcs.Task; 
 		}

@@ -256,7 +256,7 @@ namespace Mosaik.Helpers
                 var bytes = await response.Content.ReadAsByteArrayAsync();
                 var type = response.Content.Headers.ContentType?.ToString() ?? "";
                 var disposition = response.Content.Headers.ContentDisposition;
-                var fileName = (disposition?.FileNameStar ?? disposition?.FileName)?.Trim('"') ?? _url.Split('/').Last();
+                var fileName = (disposition?.FileNameStar ?? disposition?.FileName)?.Trim('"') ?? Uri.UnescapeDataString(_url.Split('/').Last());
                 return (new Blob(bytes, type), fileName);
             });
         }

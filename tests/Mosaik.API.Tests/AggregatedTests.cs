@@ -164,6 +164,19 @@ namespace Mosaik.API.Tests
         }
 
         [Fact]
+        public async Task A_label_missing_from_the_answer_completes_with_null()
+        {
+            var (a, b) = (UID128.New(), UID128.New());
+            _fixture.Use(new Dictionary<string, object> { ["POST node/many/field"] = Labels((a, new { Title = "T" })) });
+
+            var noField = Aggregated.GetNodeLabelAsync(a, "Name", false);
+            var noNode = Aggregated.GetNodeLabelAsync(b, "Name", false);
+
+            Assert.Null(await W(noField));
+            Assert.Null(await W(noNode));
+        }
+
+        [Fact]
         public async Task No_field_values_are_returned_but_not_cached()
         {
             var (a, b) = (UID128.New(), UID128.New());

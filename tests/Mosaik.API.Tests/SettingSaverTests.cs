@@ -101,14 +101,12 @@ namespace Mosaik.API.Tests
         public async Task A_failed_load_keeps_the_updates_for_the_next_run()
         {
             string saved = null;
-            Exception error = null;
             var saver = Saver(n => n == 1 ? Task.FromException<List<string>>(new InvalidOperationException("load failed")) : Task.FromResult(new List<string>()), s =>
             {
                 saved = string.Join(",", s);
                 return Task.CompletedTask;
             });
-            saver.Update(s => s.Add("a"), (Exception e) => error = e);
-            await ServerFixture.Eventually(() => error != null);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => saver.UpdateAsync(s => s.Add("a")));
             Assert.Null(saved);
             await saver.UpdateAsync(s => s.Add("b"));
             Assert.Equal("a,b", saved);

@@ -81,7 +81,6 @@ namespace Mosaik.API.Tests
 
             var la = Aggregated.GetNodeLabelAsync(a, "Name", false);
             var ta = Aggregated.GetNodeTypeAsync(a);
-            await Task.Delay(150);
             var lb = Aggregated.GetNodeLabelAsync(b, "Name", false);
             var types = await W(Aggregated.GetNodesTypesAsync(new[] { b }));
 
@@ -232,9 +231,9 @@ namespace Mosaik.API.Tests
         public async Task Signal_counts_add_up_and_go_out_in_one_post_after_the_quiet_period()
         {
             Aggregated.UserSignals.LogUserSignal(Signals.OpenedResult, 2);
-            await Task.Delay(1000);
+            await Task.Delay(2000);
             Aggregated.UserSignals.LogUserSignal(Signals.OpenedResult, 3);
-            await Task.Delay(4500);
+            await Task.Delay(4000);
 
             Assert.Empty(_fixture.Received);
             Assert.Equal(5, (await SentAfterQuietPeriod("signals/log"))["OpenedResult"]);

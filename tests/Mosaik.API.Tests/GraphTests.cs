@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Mosaik.Schema;
 using Mosaik.Schema.DataImport;
 using Newtonsoft.Json;
@@ -126,15 +127,39 @@ namespace Mosaik.API.Tests
             }
         }
 
+        /// <summary>
+        /// Holds what is posted to it until the test runs it, as the page's one thread does: both calls
+        /// are made before an answer is handled.
+        /// </summary>
+        private sealed class PageThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<(SendOrPostCallback, object)> _posted = new();
+
+            public override void Post(SendOrPostCallback callback, object state) => _posted.Add((callback, state));
+
+            public void RunUntil(Task task)
+            {
+                while (!task.IsCompleted)
+                {
+                    Assert.True(_posted.TryTake(out var posted, 5000), "nothing was posted");
+                    posted.Item1(posted.Item2);
+                }
+            }
+        }
+
         [Fact]
         public async Task Concurrent_renderer_definition_fetches_share_one_request()
         {
             var type = "T" + UID128.New();
             _fixture.Use(new Dictionary<string, object> { ["GET graph/noderenderer"] = new { Title = "x" } });
-            var first = Graph.GetNodeRendererDefinition(type);
-            var second = Graph.GetNodeRendererDefinition(type);
-            Assert.Same(await first, await second);
-            Assert.Equal("x", (string)(await first).Fields["Title"]);
+            var page = new PageThread();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(page);
+            var both = new[] { Graph.GetNodeRendererDefinition(type), Graph.GetNodeRendererDefinition(type) };
+            page.RunUntil(Task.WhenAll(both));
+            SynchronizationContext.SetSynchronizationContext(previous);
+            Assert.Same(await both[0], await both[1]);
+            Assert.Equal("x", (string)(await both[0]).Fields["Title"]);
             Assert.Equal($"/api/graph/noderenderer?nodeType={type}", _fixture.Received.Single().PathAndQuery);
         }
     }

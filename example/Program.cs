@@ -42,7 +42,7 @@ namespace Mosaik.Example
                 Console.WriteLine($"label: {label.Key} = {label.Value}");
             }
 
-            await AISearch.SettingSaver().UpdateAsync(preferences => { });
+            await AISearch.SettingSaver().UpdateAsync(preferences => preferences.Fields["Enabled"] = true);
             Console.WriteLine("setting saved");
 
             await Task.WhenAny(message.Task, Task.Delay(5000));

@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using Mosaik.Schema;
 using Mosaik.Schema.DataImport;
 using Newtonsoft.Json;
@@ -128,36 +127,25 @@ namespace Mosaik.API.Tests
         }
 
         /// <summary>
-        /// Holds what is posted to it until the test runs it, as the page's one thread does: both calls
-        /// are made before an answer is handled.
+        /// A renderer definition the stand-in cannot write until the test releases its title.
         /// </summary>
-        private sealed class PageThread : SynchronizationContext
+        private sealed class HeldDefinition
         {
-            private readonly BlockingCollection<(SendOrPostCallback, object)> _posted = new();
+            private readonly TaskCompletionSource<string> _title = new();
 
-            public override void Post(SendOrPostCallback callback, object state) => _posted.Add((callback, state));
+            public string Title => _title.Task.Result;
 
-            public void RunUntil(Task task)
-            {
-                while (!task.IsCompleted)
-                {
-                    Assert.True(_posted.TryTake(out var posted, 5000), "nothing was posted");
-                    posted.Item1(posted.Item2);
-                }
-            }
+            public void Release(string title) => _title.SetResult(title);
         }
 
         [Fact]
         public async Task Concurrent_renderer_definition_fetches_share_one_request()
         {
             var type = "T" + UID128.New();
-            _fixture.Use(new Dictionary<string, object> { ["GET graph/noderenderer"] = new { Title = "x" } });
-            var page = new PageThread();
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(page);
+            var reply = new HeldDefinition();
+            _fixture.Use(new Dictionary<string, object> { ["GET graph/noderenderer"] = reply });
             var both = new[] { Graph.GetNodeRendererDefinition(type), Graph.GetNodeRendererDefinition(type) };
-            page.RunUntil(Task.WhenAll(both));
-            SynchronizationContext.SetSynchronizationContext(previous);
+            reply.Release("x");
             Assert.Same(await both[0], await both[1]);
             Assert.Equal("x", (string)(await both[0]).Fields["Title"]);
             Assert.Equal($"/api/graph/noderenderer?nodeType={type}", _fixture.Received.Single().PathAndQuery);

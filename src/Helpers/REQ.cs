@@ -200,11 +200,7 @@ namespace Mosaik.Helpers
             }
         }
 
-        public async Task TryToDownloadFileViaGetAsync()
-        {
-            var (blob, fileName) = await SendForBlobAsync(HttpMethod.Get);
-            TryDownloadFromBlob(blob, fileName);
-        }
+        public Task TryToDownloadFileViaGetAsync() => TryToDownloadAsync(HttpMethod.Get);
 
         public async Task TryToDownloadFileViaPostAsync(string fileName)
         {
@@ -212,9 +208,14 @@ namespace Mosaik.Helpers
             TryDownloadFromBlob(blob, fileName);
         }
 
-        public async Task TryToDownloadViaPostAsync()
+        public Task TryToDownloadViaPostAsync() => TryToDownloadAsync(HttpMethod.Post);
+
+        /// <summary>
+        /// Saves the answer under the name the server or the address gives.
+        /// </summary>
+        private async Task TryToDownloadAsync(HttpMethod method)
         {
-            var (blob, fileName) = await SendForBlobAsync(HttpMethod.Post);
+            var (blob, fileName) = await SendForBlobAsync(method);
             TryDownloadFromBlob(blob, fileName);
         }
 

@@ -13,9 +13,7 @@ namespace Mosaik.Example
         public static async Task Main()
         {
             // The page's part: start the back-end stand-in and point the page's address at it.
-            var replies = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "replies.json")))
-                .Properties().ToDictionary(p => p.Name, p => (object)p.Value);
-            var server = await StubServer.StartAsync(replies);
+            var server = await StubServer.StartAsync(StubServer.ReadReplies(Path.Combine(AppContext.BaseDirectory, "replies.json")));
             window.location.href = server.BaseUrl;
 
             // Sign in and keep the user and token the answer names.

@@ -64,10 +64,15 @@ namespace Mosaik.Backend
     {
         public static Task<StubServerHandle> StartAsync(IDictionary<string, object> replies) => StartAsync(replies, new[] { "--urls", "http://127.0.0.1:0" });
 
+        /// <summary>
+        /// Reads a replies file: one JSON object whose properties are the replies by "METHOD route".
+        /// </summary>
+        public static Dictionary<string, object> ReadReplies(string file) => JObject.Parse(File.ReadAllText(file)).Properties().ToDictionary(p => p.Name, p => (object)p.Value);
+
         public static async Task Main(string[] args)
         {
             var file = args.SkipWhile(a => a != "--replies").Skip(1).FirstOrDefault();
-            var replies = file is null ? new Dictionary<string, object>() : JObject.Parse(File.ReadAllText(file)).Properties().ToDictionary(p => p.Name, p => (object)p.Value);
+            var replies = file is null ? new Dictionary<string, object>() : ReadReplies(file);
             var server = await StartAsync(replies, args);
             Console.WriteLine($"listening on {server.BaseUrl}");
             await server.App.WaitForShutdownAsync();

@@ -72,17 +72,9 @@ namespace Mosaik.API.Tests
         public async Task Out_of_box_experience()
         {
             _fixture.Use(new Dictionary<string, object> { ["GET oobe/completed"] = "\"TRUE\"", ["POST oobe/create-sign-up-invite"] = "{\"invite\":1}" });
-            var token = CurrentUser.BearerToken;
-            CurrentUser.BearerToken = "secret";
-            try
-            {
-                Assert.True(await OOBE.IsCompleted());
-                Assert.Equal("{\"invite\":1}", await OOBE.CreateSignUpRequest("A", "B", "a@b.c"));
-            }
-            finally
-            {
-                CurrentUser.BearerToken = token;
-            }
+            using var _ = ServerFixture.Token("secret");
+            Assert.True(await OOBE.IsCompleted());
+            Assert.Equal("{\"invite\":1}", await OOBE.CreateSignUpRequest("A", "B", "a@b.c"));
 
             Assert.Equal("Bearer secret", _fixture.At(0, "GET oobe/completed").Authorization);
             var r = _fixture.At(1, "POST oobe/create-sign-up-invite?firstName=A&lastName=B&email=a%40b.c&appUrl=" + Uri.EscapeDataString(window.location.href));

@@ -20,21 +20,13 @@ namespace Mosaik.API.Tests
         public async Task Account_plans_languages_theme_and_updates()
         {
             _fixture.Use(new Dictionary<string, object> { ["POST desktop/create-account"] = new { Value = true }, ["GET desktop/languages"] = new[] { new { Language = 6 } }, ["GET desktop/update-available"] = new { } });
-            var token = CurrentUser.BearerToken;
-            CurrentUser.BearerToken = "secret";
-            try
-            {
-                Assert.True(await Desktop.CreateAccountAsync(new CreateAccountRequest(), CancellationToken.None));
-                Assert.Equal(Language.german_DE_de, (await Desktop.GetLanguages()).Single().Language);
-                await Desktop.SetLanguage(new LanguageDTO { Language = Language.english_GB_en });
-                await Desktop.GetPricePlans((PriceType)1);
-                await Desktop.SetTheme((PreferredTheme)2);
-                Assert.NotNull(await Desktop.IsUpdateAvailable());
-            }
-            finally
-            {
-                CurrentUser.BearerToken = token;
-            }
+            using var _ = ServerFixture.Token("secret");
+            Assert.True(await Desktop.CreateAccountAsync(new CreateAccountRequest(), CancellationToken.None));
+            Assert.Equal(Language.german_DE_de, (await Desktop.GetLanguages()).Single().Language);
+            await Desktop.SetLanguage(new LanguageDTO { Language = Language.english_GB_en });
+            await Desktop.GetPricePlans((PriceType)1);
+            await Desktop.SetTheme((PreferredTheme)2);
+            Assert.NotNull(await Desktop.IsUpdateAvailable());
             Assert.Equal("{}", R("POST", "create-account").Body);
             Assert.Equal("", R("POST", "create-account").Authorization);
             Assert.Equal("Bearer secret", R("GET", "languages").Authorization);

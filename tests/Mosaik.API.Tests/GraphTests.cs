@@ -96,34 +96,26 @@ namespace Mosaik.API.Tests
         [Fact]
         public async Task Graph_administration_and_relay_without_an_outside_host()
         {
-            var token = CurrentUser.BearerToken;
-            CurrentUser.BearerToken = "tok";
-            try
+            using var _ = ServerFixture.Token("tok");
+            _fixture.Use(new Dictionary<string, object>
             {
-                _fixture.Use(new Dictionary<string, object>
-                {
-                    ["GET ping"] = "pong",
-                    ["GET graph/extra-css"] = "body{}",
-                    ["GET graph/encrypted"] = new { Value = true },
-                    ["GET graph/estimate/sizeof"] = new { a = 1.5 }
-                });
-                Assert.Equal("pong", await Graph.Ping(default));
-                await Graph.SetExtraCSS(null);
-                Assert.Equal("body{}", await Graph.GetExtraCSS());
-                Assert.True(await Graph.IsEncrypted());
-                Assert.Equal(1.5f, (await Graph.EstimateSizesFor("Person"))["a"]);
-                await Graph.RestoreToIndex(2);
-                await Graph.Relay();
-                Assert.Equal(new[] { "GET /api/ping", "POST /api/graph/extra-css", "GET /api/graph/extra-css", "GET /api/graph/encrypted", "GET /api/graph/estimate/sizeof?nodeType=Person", "POST /api/graph/restore?backupIndex=2", "GET /api/graph/relay/status", "DELETE /api/graph/relay/status" }, _fixture.Sent);
-                var r = _fixture.Received;
-                Assert.Equal("", r[0].Authorization);
-                Assert.Equal("Bearer tok", r[1].Authorization);
-                Assert.Equal("", r[1].Body);
-            }
-            finally
-            {
-                CurrentUser.BearerToken = token;
-            }
+                ["GET ping"] = "pong",
+                ["GET graph/extra-css"] = "body{}",
+                ["GET graph/encrypted"] = new { Value = true },
+                ["GET graph/estimate/sizeof"] = new { a = 1.5 }
+            });
+            Assert.Equal("pong", await Graph.Ping(default));
+            await Graph.SetExtraCSS(null);
+            Assert.Equal("body{}", await Graph.GetExtraCSS());
+            Assert.True(await Graph.IsEncrypted());
+            Assert.Equal(1.5f, (await Graph.EstimateSizesFor("Person"))["a"]);
+            await Graph.RestoreToIndex(2);
+            await Graph.Relay();
+            Assert.Equal(new[] { "GET /api/ping", "POST /api/graph/extra-css", "GET /api/graph/extra-css", "GET /api/graph/encrypted", "GET /api/graph/estimate/sizeof?nodeType=Person", "POST /api/graph/restore?backupIndex=2", "GET /api/graph/relay/status", "DELETE /api/graph/relay/status" }, _fixture.Sent);
+            var r = _fixture.Received;
+            Assert.Equal("", r[0].Authorization);
+            Assert.Equal("Bearer tok", r[1].Authorization);
+            Assert.Equal("", r[1].Body);
         }
 
         /// <summary>

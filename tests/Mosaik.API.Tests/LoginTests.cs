@@ -18,18 +18,10 @@ namespace Mosaik.API.Tests
         public async Task Login_and_invitation_go_without_the_session_token()
         {
             _fixture.Use(new Dictionary<string, object> { ["POST login/create"] = "session", ["POST login/check-invitation"] = "ok" });
-            var token = CurrentUser.BearerToken;
-            CurrentUser.BearerToken = "old";
-            try
-            {
-                Assert.Equal("session", await Login.DoLogin(new Login.LoginData { Username = "u", Password = "p" }));
-                Assert.Equal("ok", await Login.CheckInvitationToken("invite-1"));
-                await Login.RequestPasswordReset("u@x.y");
-            }
-            finally
-            {
-                CurrentUser.BearerToken = token;
-            }
+            using var _ = ServerFixture.Token("old");
+            Assert.Equal("session", await Login.DoLogin(new Login.LoginData { Username = "u", Password = "p" }));
+            Assert.Equal("ok", await Login.CheckInvitationToken("invite-1"));
+            await Login.RequestPasswordReset("u@x.y");
 
             var login = _fixture.At(0, "POST login/create");
             Assert.Equal(("", "{\"Username\":\"u\",\"Password\":\"p\"}"), (login.Authorization, login.Body));

@@ -56,6 +56,21 @@ namespace Mosaik.API.Tests
         }
 
         /// <summary>
+        /// Signs the page in with the token until the returned scope is disposed, then puts the earlier one back.
+        /// </summary>
+        public static IDisposable Token(string token)
+        {
+            var previous = CurrentUser.BearerToken;
+            CurrentUser.BearerToken = token;
+            return new Scope(() => CurrentUser.BearerToken = previous);
+        }
+
+        private sealed class Scope(Action end) : IDisposable
+        {
+            public void Dispose() => end();
+        }
+
+        /// <summary>
         /// Waits up to five seconds for a condition that timers or background work make true.
         /// </summary>
         public static async Task Eventually(Func<bool> condition)

@@ -27,7 +27,7 @@ namespace Mosaik.API
             string lastMessage = "";
             void UpdateTimeout()
             {
-                var elapsedSeconds = sw.ElapsedMilliseconds/1000;
+                var elapsedSeconds = sw.ElapsedMilliseconds/1000.0;
 
                 status.Text = String.IsNullOrEmpty( lastMessage ) ?
                                   $"Running query...\nElapsed {elapsedSeconds:n1}s"
@@ -96,7 +96,7 @@ namespace Mosaik.API
             
             var iframe = new HTMLIFrameElement();
             iframe.classList.add("border-0", "w-100");
-            iframe.setAttribute("sandbox", "allow-same-origin allow-scripts");
+            iframe.setAttribute("sandbox", "allow-same-origin");
             iframe.style.minHeight = "100px";
             iframe.setAttribute("scrolling", "no");
 
@@ -114,7 +114,7 @@ namespace Mosaik.API
                                                                    iframe.style.height = iframe.contentDocument.body.scrollHeight + "px";
                                                                };
                                 
-                                // fail safe in case some js messes with scroll
+                                // fail safe in case late content (images, styles) changes the height
                                 setTimeout(_ => iframe.style.height = iframe.contentDocument.body.scrollHeight + "px", 300);
                                 setTimeout(_ => iframe.style.height = iframe.contentDocument.body.scrollHeight + "px", 600);
                                 setTimeout(_ => iframe.style.height = iframe.contentDocument.body.scrollHeight + "px", 900);

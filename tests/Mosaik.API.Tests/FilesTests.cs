@@ -70,6 +70,7 @@ namespace Mosaik.API.Tests
 
             var iframe = (HTMLIFrameElement)await Endpoints.GetEmbeddedHtmlAsync("page", "raw");
             Assert.Null(iframe.contentWindow);
+            Assert.Equal("allow-same-origin", iframe.getAttribute("sandbox"));
             document.body.appendChild(iframe);
             Assert.Equal("<p>a</p>\n<p>b</p>", iframe.contentDocument.body.innerHTML);
             await ServerFixture.Eventually(() => iframe.style.height == "40px");

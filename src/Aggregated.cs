@@ -251,13 +251,13 @@ namespace Mosaik.API
                 LabelRequest previousOnResult;
                 if (_pendingLabelsRequests.TryGetValue(nodeUID, out previousOnResult))
                 {
-                    // The chained entry uses callbackOnNull false. An empty result reaches neither
-                    // callback.
+                    // The chained entry keeps the earlier caller's callbackOnNull. An empty result
+                    // reaches only that caller, and only if it asked for it.
                     _pendingLabelsRequests[nodeUID] = new LabelRequest(field, lbl =>
                     {
-                        onResult(nodeUID, lbl);
+                        if (!string.IsNullOrEmpty(lbl)) onResult(nodeUID, lbl);
                         previousOnResult.Action(lbl);
-                    }, shouldCache, false);
+                    }, shouldCache, previousOnResult.CallbackOnNull);
                 }
                 else
                 {

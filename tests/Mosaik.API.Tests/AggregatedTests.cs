@@ -163,16 +163,21 @@ namespace Mosaik.API.Tests
         }
 
         [Fact]
-        public async Task A_label_missing_from_the_answer_completes_with_null()
+        public async Task A_label_missing_or_empty_in_the_answer_still_completes_the_awaiting_caller()
         {
-            var (a, b) = (UID128.New(), UID128.New());
-            _fixture.Use(new Dictionary<string, object> { ["POST node/many/field"] = Labels((a, new { Title = "T" })) });
+            var (a, b, c) = (UID128.New(), UID128.New(), UID128.New());
+            _fixture.Use(new Dictionary<string, object> { ["POST node/many/field"] = Labels((a, new { Title = "T" }), (c, new { Name = "" })) });
+            var multi = new List<string>();
 
             var noField = Aggregated.GetNodeLabelAsync(a, "Name", false);
             var noNode = Aggregated.GetNodeLabelAsync(b, "Name", false);
+            var empty = Aggregated.GetNodeLabelAsync(c, "Name", false);
+            Aggregated.GetMultipleNodeLabels(new[] { c }, "Name", (_, l) => multi.Add(l), false);
 
             Assert.Null(await W(noField));
             Assert.Null(await W(noNode));
+            Assert.Equal("", await W(empty));
+            Assert.Empty(multi);
         }
 
         [Fact]

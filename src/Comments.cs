@@ -73,9 +73,10 @@ namespace Mosaik.API
                             kv.Value.Action(areThere);
                         }
                     }
-
-                    // Re-checking after the flag is reset picks up requests that arrived during
-                    // the POST, which starts another batch.
+                }).ContinueWith(_ =>
+                {
+                    // Re-checking after the flag is reset, also when the POST failed, picks up
+                    // requests that arrived during the POST, which starts another batch.
                     PendingTask = false;
                     TriggerDelayedTaskIfRequired();
                 });

@@ -37,13 +37,13 @@ namespace Mosaik.API
         /// <param name="uid"></param>
         public static Task UpdateAsync(UID128 uid, string title, string html, string icon)
         {
-            // Only UID, title and HTML go into the body; the icon argument is not sent.
             return REQ.New("notes", "update")
                        .WithBody(new NoteData
                        {
                            UID = uid,
                            Title = title,
                            HTML = html,
+                           Icon = icon,
                        }).PostAsync();
         }
 

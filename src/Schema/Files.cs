@@ -31,5 +31,6 @@ namespace Mosaik.Schema
         public UID128 UID { get; set; }
         public string Title { get; set; }
         public string HTML { get; set; }
+        public string Icon { get; set; }
     }
 }

@@ -64,6 +64,20 @@ namespace Mosaik.API.Tests
         }
 
         [Fact]
+        public async Task A_failed_comment_check_does_not_stop_later_batches()
+        {
+            var a = UID128.New(); var b = UID128.New();
+            _fixture.Use(("500 POST comments/many", ""));
+
+            Comments.AreThereCommentsFor(a, _ => { });
+            await ServerFixture.Eventually(() => _fixture.Received.Count == 1);
+            Comments.AreThereCommentsFor(b, _ => { });
+            await ServerFixture.Eventually(() => _fixture.Received.Count == 2);
+
+            Assert.Equal($"[\"{b}\"]", _fixture.Received[1].Body);
+        }
+
+        [Fact]
         public async Task Comment_authors_are_joined_and_edit_rights_follow_author_or_admin()
         {
             var node = UID128.New(); var me = UID128.New(); var other = UID128.New();
@@ -104,7 +118,7 @@ namespace Mosaik.API.Tests
             await Notes.DeleteAsync(note);
 
             Assert.Equal(new[] { "PUT /api/notes/new?relatedUID=", "POST /api/notes/update", $"DELETE /api/notes/delete?uid={note}" }, _fixture.Sent);
-            Assert.Equal($"{{\"UID\":\"{note}\",\"Title\":\"T\",\"HTML\":\"<p/>\"}}", _fixture.Received[1].Body);
+            Assert.Equal($"{{\"UID\":\"{note}\",\"Title\":\"T\",\"HTML\":\"<p/>\",\"Icon\":\"icon\"}}", _fixture.Received[1].Body);
         }
 
         [Fact]

@@ -183,7 +183,7 @@ namespace Mosaik.API
 
             // Only non-empty queries are logged, and the log is debounced so that fast typing
             // records one search signal.
-            if( !string.IsNullOrEmpty( request.Query.Value ) )
+            if( !string.IsNullOrEmpty( request.Query?.Value ) )
                 DebounceLogSearch();
 
             var results = JsonConvert.DeserializeObject<SearchResult>( resultsJson );

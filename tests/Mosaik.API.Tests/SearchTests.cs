@@ -31,7 +31,8 @@ namespace Mosaik.API.Tests
             Assert.Equal("parsed", (await Search.ParseAsync(Req())).Value);
             Assert.Equal(2, (await Search.Autocomplete("ab c", "Person")).Count);
             Assert.True(await Search.HasTimeline());
-            Assert.Equal(new[] { "POST /api/search?skip=10&limit=5", "POST /api/search/uids?skip=0&limit=3", "POST /api/search/parse", "GET /api/search/autocomplete?nodeType=Person&query=ab%20c", "GET /api/search/timeline/any" }, _fixture.Sent);
+            Assert.Equal("1", (await Search.SearchAsync(new SearchRequest())).Count);
+            Assert.Equal(new[] { "POST /api/search?skip=10&limit=5", "POST /api/search/uids?skip=0&limit=3", "POST /api/search/parse", "GET /api/search/autocomplete?nodeType=Person&query=ab%20c", "GET /api/search/timeline/any", "POST /api/search?skip=0&limit=50" }, _fixture.Sent);
             Assert.Equal("{\"Query\":{\"Value\":\"\"},\"IsMarkedAsNoResults\":false}", _fixture.Received[0].Body);
         }
 

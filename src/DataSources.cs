@@ -90,14 +90,15 @@ namespace Mosaik.API
             // so callers must treat Empty as "already requested".
             if (_lastSimpleTriggered == type) return UID.UID128.Empty;
 
-            // The type is recorded before the request, so a failed request still blocks retries of
-            // that type until SimpleDisconnect runs.
+            // The type is recorded before the request, so a repeat while it runs sends nothing; a
+            // failed request forgets it again, so the user can retry.
             _lastSimpleTriggered = type;
 
             var response = await REQ
                 .New("datasources", "simple")
                 .WithParameter("type", type.ToString())
-                .PutAsync();
+                .PutAsync()
+                .ContinueWith(t => { if (!t.IsCompletedSuccessfully) _lastSimpleTriggered = ScheduledTaskType.None; return t; }).Unwrap();
 
             if (UID.UID128.IsValid(response))
             {

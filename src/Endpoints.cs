@@ -69,10 +69,10 @@ namespace Mosaik.API
             }
         }
 
-        public static Task<T> CallAsync<T>(string name, Object body = null, Action<string> statusUpdatusReceived = null, bool literalResponse = false, CancellationToken cancellationToken = default(CancellationToken)) where T : class
+        public static Task<T> CallAsync<T>(string name, Object body = null, Action<string> statusUpdateReceived = null, bool literalResponse = false, CancellationToken cancellationToken = default(CancellationToken)) where T : class
         {
             return ConfigureRequest
-                     (name, body, statusUpdatusReceived,
+                     (name, body, statusUpdateReceived,
                       literalResponse,
                       cancellationToken)
                      .PostAsync<T>();
@@ -86,10 +86,10 @@ namespace Mosaik.API
         /// <summary>
         /// Runs the given endpoint with the given body and returns the embedded HTML result in a fully contained and size auto-configured iframe.
         /// </summary>
-        public static async Task<HTMLElement> GetEmbeddedHtmlAsync(string name, Object body = null, Action<string> statusUpdatusReceived = null, CancellationToken cancellationToken = default)
+        public static async Task<HTMLElement> GetEmbeddedHtmlAsync(string name, Object body = null, Action<string> statusUpdateReceived = null, CancellationToken cancellationToken = default)
         {
             var response = await ConfigureRequest
-                                 (name, body, statusUpdatusReceived,
+                                 (name, body, statusUpdateReceived,
                                   false,
                                   cancellationToken)
                                  .PostAsync();
@@ -123,10 +123,10 @@ namespace Mosaik.API
             return iframe;
         }
 
-        public static Task<bool> DownloadAsync(string name, Object body = null, Action<string> statusUpdatusReceived = null, CancellationToken cancellationToken = default(CancellationToken))
+        public static Task<bool> DownloadAsync(string name, Object body = null, Action<string> statusUpdateReceived = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             return ConfigureRequest
-                       (name, body, statusUpdatusReceived,
+                       (name, body, statusUpdateReceived,
                         false,
                         cancellationToken)
                   .PostBlobFileAsync()
@@ -134,7 +134,7 @@ namespace Mosaik.API
         }
 
 
-        static REQ ConfigureRequest(string name, Object body = null, Action<string> statusUpdatusReceived = null, bool literalResponse = false, CancellationToken cancellationToken = default)
+        static REQ ConfigureRequest(string name, Object body = null, Action<string> statusUpdateReceived = null, bool literalResponse = false, CancellationToken cancellationToken = default)
         {
             var req = REQ.New(new[]
                               {
@@ -151,8 +151,8 @@ namespace Mosaik.API
                 req = req.WithBody(body);
             }
 
-            if (statusUpdatusReceived != null)
-                req = req.LongRunningStatus(statusUpdatusReceived);
+            if (statusUpdateReceived != null)
+                req = req.LongRunningStatus(statusUpdateReceived);
 
             if (literalResponse)
                 req = req.WithObjectLiteralResponse();

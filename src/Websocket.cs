@@ -15,7 +15,7 @@ namespace Mosaik.API
     /// </summary>
     public static class Websocket
     {
-        public delegate void WebSocketMessageEventHandler(MessageEvent closeEvent);
+        public delegate void WebSocketMessageEventHandler(MessageEvent messageEvent);
 
         public static bool IsEnabled { private get; set; } = true;
         static bool _authenticated = false;
@@ -159,10 +159,9 @@ namespace Mosaik.API
                         _authenticated = true;
                         return;
                     }
-                    string e_data = msgEvent.data.As<string>();
                     // Format is type|scope|data; data may hold '|' itself, so everything after the
                     // second separator is joined back together.
-                    var splits = e_data.Split('|');
+                    var splits = msgEvent.data.As<string>().Split('|');
                     if (splits.Length < 3 || !Enum.TryParse(splits[0], out SocketMsgType msgType ))
                     {
                         console.error("got malformed server msg : " + msgEvent.data);

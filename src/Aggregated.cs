@@ -304,24 +304,20 @@ namespace Mosaik.API
             }
             else
             {
-                Action<string> successfullyRetrieved = (string nodeType) =>
-                {
-                    onResult(nodeType);
-                };
                 // Concurrent requests for the same node are merged. The newest failure handler
                 // replaces the earlier one, so only the latest caller hears of a failure.
                 if (_pendingNodeTypeRequests.TryGetValue(nodeUID, out NodeTypeRequest previousOnResult))
                 {
                     _pendingNodeTypeRequests[nodeUID] = new NodeTypeRequest(l =>
                     {
-                        successfullyRetrieved(l);
+                        onResult(l);
                         previousOnResult.OnSuccess(l);
                     }, onFailedToRetrieve);
                     TriggerDelayedTaskIfRequired(onlyIfNotPending: true);
                 }
                 else
                 {
-                    _pendingNodeTypeRequests.Add(nodeUID, new NodeTypeRequest(successfullyRetrieved, onFailedToRetrieve));
+                    _pendingNodeTypeRequests.Add(nodeUID, new NodeTypeRequest(onResult, onFailedToRetrieve));
                     TriggerDelayedTaskIfRequired();
                 }
             }

@@ -59,7 +59,7 @@ namespace Mosaik.API
                     // the next batch.
                     var response = await REQ
                         .New("comments", "many")
-                        .WithBody<UID.UID128[]>(snapshot.Keys.ToArray())
+                        .WithBody(snapshot.Keys.ToArray())
                         .PostAsync<Dictionary<string, bool>>();
 
                     foreach(var kv in snapshot)
@@ -85,7 +85,7 @@ namespace Mosaik.API
         public static async Task<CommentsFeed> GetCommentsFor(UID.UID128 uid, int skip, int limit = 50)
         {
             var feed = await REQ
-                .New("comments", (string)uid)
+                .New("comments", uid)
                 .Skip(skip)
                 .Limit(limit)
                 .GetAsync<RawCommentsFeed>();
@@ -122,7 +122,7 @@ namespace Mosaik.API
         public static async Task<CommentsFeed.CommentDetails> GetComment(UID.UID128 uid)
         {
             var feed = await REQ
-                .New("comments", "single", (string)uid)
+                .New("comments", "single", uid)
                 .GetAsync<RawCommentsFeed>();
 
             // Single() throws unless the server returns exactly one comment for this uid.
@@ -132,7 +132,7 @@ namespace Mosaik.API
         {
             return REQ
                 .New("comments", "new")
-                .WithBody<NewCommentDetails>(new NewCommentDetails
+                .WithBody(new NewCommentDetails
                 {
                     For = uid,
                     TextContent = textContent,
@@ -146,15 +146,15 @@ namespace Mosaik.API
         public static async Task DeleteComment(UID.UID128 uid, string commentUid)
         {
             await REQ
-                .New("comments", (string)uid, commentUid)
+                .New("comments", uid, commentUid)
                 .Limit(0)
                 .DeleteAsync();
         }
         public static Task MarkAsObsolete(UID.UID128 uid) => REQ
-            .New("comments", "obsolete", (string)uid)
+            .New("comments", "obsolete", uid)
             .PostAsync();
         public static Task UnmarkAsObsolete(UID.UID128 uid) => REQ
-            .New("comments", "obsolete", (string)uid)
+            .New("comments", "obsolete", uid)
             .DeleteAsync();
 
         class CommentsRequest

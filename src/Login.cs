@@ -34,13 +34,11 @@ namespace Mosaik.API
         /// </summary>
         public static async Task<EnabledSsoProviders> GetEnabledSsoProviders()
         {
-            var response = await REQ
+            return await REQ
             .New("login", "list-sso-providers")
             .WithoutBearerToken()
             .WithoutAutoLogin()
             .GetAsync<EnabledSsoProviders>();
-
-            return response;
         }
 
         public static Task RequestPasswordReset(string userNameOrEmail)

@@ -186,8 +186,7 @@ namespace Mosaik.API
             if( !string.IsNullOrEmpty( request.Query?.Value ) )
                 DebounceLogSearch();
 
-            var results = JsonConvert.DeserializeObject<SearchResult>( resultsJson );
-            return results;
+            return JsonConvert.DeserializeObject<SearchResult>( resultsJson );
         }
 
         private static double _logSearchTimeout;

@@ -16,7 +16,7 @@ namespace Mosaik.API.Tests
             _fixture.Use();
         }
 
-        private static Task<T> W<T>(Task<T> task) => task.WaitAsync(TimeSpan.FromSeconds(5));
+        private static Task<T> InTime<T>(Task<T> task) => task.WaitAsync(TimeSpan.FromSeconds(5));
 
         private static Dictionary<string, object> Labels(params (UID128 uid, object fields)[] rows) => rows.ToDictionary(r => (string)r.uid, r => r.fields);
 
@@ -49,15 +49,15 @@ namespace Mosaik.API.Tests
             var addedBy = Aggregated.GetAddedByAsync(t, n);
             var blob = Aggregated.GetBlobAsync("b-" + n, REQ.New("files", "blob"));
 
-            Assert.Equal("Ann", await W(label));
-            Assert.Equal("Ann", (await W(labels))[n]);
-            Assert.Equal("Person", await W(type));
-            Assert.NotNull(await W(pages));
-            Assert.Equal(7, await W(edges));
-            Assert.Equal(2, await W(count));
-            Assert.Equal(new[] { o }, await W(neighbours));
-            Assert.Equal(new[] { o }, await W(addedBy));
-            Assert.Equal("bytes", System.Text.Encoding.UTF8.GetString((await W(blob)).Content));
+            Assert.Equal("Ann", await InTime(label));
+            Assert.Equal("Ann", (await InTime(labels))[n]);
+            Assert.Equal("Person", await InTime(type));
+            Assert.NotNull(await InTime(pages));
+            Assert.Equal(7, await InTime(edges));
+            Assert.Equal(2, await InTime(count));
+            Assert.Equal(new[] { o }, await InTime(neighbours));
+            Assert.Equal(new[] { o }, await InTime(addedBy));
+            Assert.Equal("bytes", System.Text.Encoding.UTF8.GetString((await InTime(blob)).Content));
 
             Assert.All(Posts("node/many/field"), r => Assert.Equal($"\"{n}|Name\"", r.Body));
             Assert.Contains((string)n, Posts("node/many/type").Single().Body);
@@ -82,10 +82,10 @@ namespace Mosaik.API.Tests
             var la = Aggregated.GetNodeLabelAsync(a, "Name", false);
             var ta = Aggregated.GetNodeTypeAsync(a);
             var lb = Aggregated.GetNodeLabelAsync(b, "Name", false);
-            var types = await W(Aggregated.GetNodesTypesAsync(new[] { b }));
+            var types = await InTime(Aggregated.GetNodesTypesAsync(new[] { b }));
 
-            Assert.Equal(new[] { "A", "B" }, await W(Task.WhenAll(la, lb)));
-            Assert.Equal(("X", "Y"), (await W(ta), types[b]));
+            Assert.Equal(new[] { "A", "B" }, await InTime(Task.WhenAll(la, lb)));
+            Assert.Equal(("X", "Y"), (await InTime(ta), types[b]));
             Assert.Equal($"\"{a}|Name;{b}|Name\"", Posts("node/many/field").Single().Body);
             var typeBody = Posts("node/many/type").Single().Body;
             Assert.Contains((string)a, typeBody);
@@ -108,8 +108,8 @@ namespace Mosaik.API.Tests
             Aggregated.GetNodeLabel(a, "Name", second.SetResult, false);
             var edges = new[] { Aggregated.GetNodeEdgeCountAsync(a), Aggregated.GetNodeEdgeCountAsync(a) };
 
-            Assert.Equal(new[] { "A", "A" }, await W(Task.WhenAll(first.Task, second.Task)));
-            Assert.Equal(new[] { 4, 4 }, await W(Task.WhenAll(edges)));
+            Assert.Equal(new[] { "A", "A" }, await InTime(Task.WhenAll(first.Task, second.Task)));
+            Assert.Equal(new[] { 4, 4 }, await InTime(Task.WhenAll(edges)));
             Assert.Equal($"\"{a}|Name\"", Posts("node/many/field").Single().Body);
             Assert.Equal($"[\"{a}\"]", Posts("node/edge-count").Single().Body);
         }
@@ -134,10 +134,10 @@ namespace Mosaik.API.Tests
             var (a, b) = (UID128.New(), UID128.New());
             _fixture.Use(new Dictionary<string, object> { ["POST node/many/field"] = Labels((a, new { Name = "Ann" }), (b, new { Name = "Bo" })) });
 
-            Assert.Equal("Ann", await W(Aggregated.GetNodeLabelAsync(a, "Name")));
+            Assert.Equal("Ann", await InTime(Aggregated.GetNodeLabelAsync(a, "Name")));
             await ServerFixture.Eventually(() => Aggregated.TryGetCachedLabel(a, out _));
             var again = Aggregated.GetNodeLabelAsync(a, "Name");
-            var both = await W(Aggregated.GetMultipleNodeLabelsAsync(new[] { a, b }, "Name"));
+            var both = await InTime(Aggregated.GetMultipleNodeLabelsAsync(new[] { a, b }, "Name"));
 
             Assert.True(again.IsCompleted);
             Assert.Equal("Ann", await again);
@@ -157,8 +157,8 @@ namespace Mosaik.API.Tests
             var label = Aggregated.GetNodeLabelAsync(a, "Title|Name", false);
             var labels = Aggregated.GetMultipleNodeLabelsAsync(new[] { a, b }, "Title|Name", false);
 
-            Assert.Equal("Bob", await W(label));
-            Assert.Equal(("Bob", "Tee"), ((await W(labels))[a], (await labels)[b]));
+            Assert.Equal("Bob", await InTime(label));
+            Assert.Equal(("Bob", "Tee"), ((await InTime(labels))[a], (await labels)[b]));
             Assert.Contains($"\"{a}|Title|Name\"", Posts("node/many/field").Select(r => r.Body));
         }
 
@@ -174,9 +174,9 @@ namespace Mosaik.API.Tests
             var empty = Aggregated.GetNodeLabelAsync(c, "Name", false);
             Aggregated.GetMultipleNodeLabels(new[] { c }, "Name", (_, l) => multi.Add(l), false);
 
-            Assert.Null(await W(noField));
-            Assert.Null(await W(noNode));
-            Assert.Equal("", await W(empty));
+            Assert.Null(await InTime(noField));
+            Assert.Null(await InTime(noNode));
+            Assert.Equal("", await InTime(empty));
             Assert.Empty(multi);
         }
 
@@ -191,11 +191,11 @@ namespace Mosaik.API.Tests
 
             var first = Aggregated.GetNodeLabelAsync(a, "Name");
             Aggregated.GetNodeLabel(b, "Name", _ => { });
-            Assert.Equal("No field Name", await W(first));
+            Assert.Equal("No field Name", await InTime(first));
             await ServerFixture.Eventually(() => Aggregated.TryGetCachedLabel(b, out _));
 
             Assert.False(Aggregated.TryGetCachedLabel(a, out _));
-            Assert.Equal("No field Name", await W(Aggregated.GetNodeLabelAsync(a, "Name")));
+            Assert.Equal("No field Name", await InTime(Aggregated.GetNodeLabelAsync(a, "Name")));
             Assert.Equal(2, Posts("node/many/field").Count);
         }
 
@@ -210,7 +210,7 @@ namespace Mosaik.API.Tests
             var missing = Aggregated.GetNodeTypeAsync(b);
 
             await failed.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            await Assert.ThrowsAsync<Exception>(() => W(missing));
+            await Assert.ThrowsAsync<Exception>(() => InTime(missing));
             Assert.Contains((string)b, Posts("node/many/type").Single().Body);
         }
 
